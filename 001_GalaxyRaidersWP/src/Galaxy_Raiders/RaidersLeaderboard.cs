@@ -3,7 +3,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using TelleFen;
-using TelleFen.Dialog;
 using Tellenex.ArcadeCollection;
 
 namespace GalaxyRaiders
@@ -124,7 +123,7 @@ namespace GalaxyRaiders
                 }
             }
 
-            if ((State == DialogState.Active) && CreditAdded)
+            if ((State == DialogState.Displaying) && CreditAdded)
                 Deactivate("SYS_Credit");
 
             base.Update();

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 
 using TelleFen;
-using TelleFen.Dialog;
 
 // Galaxy Raiders - Marker to indicate bonus (cleared a formation, cleared the level)
 

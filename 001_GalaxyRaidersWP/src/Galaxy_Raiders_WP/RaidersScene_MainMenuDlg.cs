@@ -4,8 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Phone.Tasks;
 
 using TelleFen;
-using TelleFen.Dialog;
-using TelleFen.File;
 using Tellenex.ArcadeCollection;
 
 // Galaxy Raiders - Main menu dialog box, just controls to choose game type or options, 

@@ -2,7 +2,6 @@ namespace Tellenex.ArcadeCollection
 {
 	using System;
 	using System.Collections.Generic;
-	using Microsoft.Phone.Controls;
 	using Microsoft.Xna.Framework;
 	using Microsoft.Xna.Framework.Graphics;
 	using TelleFen;

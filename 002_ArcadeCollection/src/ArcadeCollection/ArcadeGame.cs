@@ -24,7 +24,7 @@ namespace Tellenex.ArcadeCollection
 		/// Initializes a new instance of the <see cref="ArcadeGame"/> class.
 		/// </summary>
 		/// <param name="Orientation">The initial setup of the game window.</param>
-		public ArcadeGame(Enums.DisplayOrientation Orientation)
+		public ArcadeGame(DisplayOrientation Orientation)
 			: base(Orientation)
 		{
 			Leaderboards = new Dictionary<string, Leaderboard>();

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Runtime.InteropServices;
-using Microsoft.Phone.Net.NetworkInformation;
+using System.Net.NetworkInformation;
 using TelleFen;
 
 namespace Tellenex.ArcadeCollection

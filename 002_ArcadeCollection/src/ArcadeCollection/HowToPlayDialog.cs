@@ -1,9 +1,7 @@
-using Microsoft.Phone.Shell;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input.Touch;
 using TelleFen;
-using TelleFen.Button;
 
 namespace Tellenex.ArcadeCollection
 {

@@ -39,7 +39,7 @@ namespace Tellenex.ArcadeCollection
 
 		public override void Update()
 		{
-			if (State == Dialog.DialogState.Active && TimerRunning)
+			if (State == Dialog.DialogState.Displaying && TimerRunning)
 			{
 				_Timer = Math.Min(_Timer + 1, _TimerExpiryInUpdates);
 				if (_Timer == _TimerExpiryInUpdates)

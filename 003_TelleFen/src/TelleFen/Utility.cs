@@ -161,13 +161,25 @@ namespace TelleFen
         }
 
         // Added this here as it gets a lot of use, and turns a List of "Key:Value" Strings into an actual Dictionary
-        public static Dictionary<string,string> ListToDictionary(List<string> ToConvert)
+        public static Dictionary<string,string> ListToDictionary(this List<string> ToConvert)
         {
             Dictionary<string,string> Result = new Dictionary<string, string>();
             foreach(string Datum in ToConvert) if(Datum.IndexOf(":") > 1) Result.Add(Datum.Split(':')[0],Datum.Split(':')[1]);
             return Result;
         }
 
+        #endregion
+
+        #region Null Checks
+        public static bool IsNull(this object ToCheck)
+        {
+            return ToCheck == null;
+        }
+
+        public static bool IsNotNull(this object ToCheck)
+        {
+            return ToCheck != null;
+        }
         #endregion
     }
 }

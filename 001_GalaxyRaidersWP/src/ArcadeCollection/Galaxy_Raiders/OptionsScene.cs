@@ -56,7 +56,7 @@ namespace GalaxyRaiders
 
         public override void Update(GameTime gameTime)
         {
-            if (Input.BackButtonTapped && Status == SceneStatus.Active)
+            if (Input.BackButtonTapped && Status == SceneStatus.Running)
             {
                 if (_RunningDialog == "MainMenu")
                     _Owner.SceneManager.ActivateScene(_ExitScene);

@@ -1,4 +1,3 @@
-using Microsoft.Phone;
 using Microsoft.Xna.Framework;
 using System;
 using TelleFen;
