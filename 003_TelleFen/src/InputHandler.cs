@@ -67,7 +67,7 @@ namespace TelleFen
             get {
             // Collect the state of the first gamepad port (it's the only one connected)
             GamePadState MyControlAccess = GamePad.GetState(PlayerIndex.One);
-            if (MyControlAccess.Buttons.Back == ButtonState.Pressed) return true;
+            if (MyControlAccess.Buttons.Back == ButtonState.Pressed || ((GameWrapper)Game).BackTapped) return true;
             return false;
            } 
         }
