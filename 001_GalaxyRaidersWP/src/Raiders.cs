@@ -1,10 +1,8 @@
 using System;
-using Microsoft.Phone;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Tellenex.ArcadeCollection;
 using TelleFen;
-using TelleFen.Enums;
 
 namespace GalaxyRaiders
 {
@@ -12,6 +10,11 @@ namespace GalaxyRaiders
     {
 		public const string GameNamespace = "LAC_Raiders";
 		public const int LeaderboardLines = 10;
+
+		/// <summary>
+		/// The best board the last name entry reached; the title shows it first.
+		/// </summary>
+		public Leaderboard BestLeaderboard;
 
 		public Raiders():base(DisplayOrientation.Portrait){}
 

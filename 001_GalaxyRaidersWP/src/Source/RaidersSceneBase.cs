@@ -16,6 +16,11 @@ namespace GalaxyRaiders
 			get { return (GameData)Game.Services.GetService(typeof(GameData)); }
 		}
 
+		public Raiders Owner
+		{
+			get { return (Raiders)_Owner; }
+		}
+
 		public RaidersSceneBase(Raiders Owner) : base(Owner, true, true)
 		{
 		}

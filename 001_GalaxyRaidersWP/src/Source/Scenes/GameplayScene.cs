@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Microsoft.Devices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Phone;
 using TelleFen;
 using Tellenex.ArcadeCollection;
 
@@ -115,7 +113,7 @@ namespace GalaxyRaiders
                     EndGame(true);
 
                 // Handle backbutton
-                else if (this.Input.BackButtonTapped && _PauseDialog.State == Dialog.DialogState.Inactive)
+                else if (this.Input.BackButtonTapped && _PauseDialog.State == Dialog.DialogState.Closed)
                 {
                     this.Paused = true;
                     _PauseDialog.Activate();
@@ -141,7 +139,7 @@ namespace GalaxyRaiders
 
                 if (!CurrentGame.TimeFrozen)
                 {
-                    if (CurrentGame.LevelStyle == GameData.LevelType.Swarm)
+                    if (CurrentGame.LevelStyle == GameData.LevelType.Normal)
                     {
                         SetSwarmOuterLimits();
                         _Swarm.Update();
@@ -164,7 +162,7 @@ namespace GalaxyRaiders
                     {
                         if (_Swarmers[i].Active==true)
                         {
-                            if (CurrentGame.LevelStyle == GameData.LevelType.Swarm)
+                            if (CurrentGame.LevelStyle == GameData.LevelType.Normal)
                                 _Swarmers[i].SwarmCellPosition = _Swarm.CellCurrentPosition(_Swarmers[i].SwarmRow, _Swarmers[i].SwarmCell);
                             else if (CurrentGame.LevelStyle == GameData.LevelType.Boss && CurrentGame.BossKilled==false)
                                 _Swarmers[i].SwarmCellPosition = _Boss.CellCurrentPosition(_Swarmers[i].SwarmRow, _Swarmers[i].SwarmCell);
@@ -201,7 +199,7 @@ namespace GalaxyRaiders
                 this._PauseDialog.Update();
 
                 // Handle backbutton
-                if (this.Input.BackButtonTapped && _PauseDialog.State == Dialog.DialogState.Active)
+                if (this.Input.BackButtonTapped && _PauseDialog.State == Dialog.DialogState.Displaying)
                     _PauseDialog.Deactivate("Continue");
             }
             base.Update(gameTime);
@@ -262,9 +260,10 @@ namespace GalaxyRaiders
             if (Owner.StartingSceneName == "GameplayScene")
             {
                 // Restart from pause/tombstone
+                Owner.StartingSceneName = "TitleScene";
                 Paused = true;
                 _PauseDialog.Activate();
-                if (this._Player.State == Player.PlayState.Dead || this._Player.State == Player.PlayState.ExitingPlay ||
+                if (this._Player.State == Player.PlayState.Dying || this._Player.State == Player.PlayState.ExitingPlay ||
                         (this._Player.State == Player.PlayState.InPlay && this.CurrentGame.LevelStyle == GameData.LevelType.Chase))
                     _PlayerEngineSystemIndex = _Particles.InitiateFlameBurst("FX_Fireball", 1, 5, this._Player.Position + new Vector2(0, this._Player.FrameSize.Y / 2),
                         MathHelper.PiOver2, true);
@@ -329,12 +328,12 @@ namespace GalaxyRaiders
             {
                 if (CurrentGame.LevelComplete)
                     CurrentGame.PhaseTimerHeld = true;
-                else if (CurrentGame.LevelStyle == GameData.LevelType.Swarm)
+                else if (CurrentGame.LevelStyle == GameData.LevelType.Normal)
                     StartNextSwarm();
             }
 
             // See if the current phase or level is done
-            if (CurrentGame.LevelStyle == GameData.LevelType.Swarm && !CurrentGame.BetweenPhases && _Swarm.Cleared(_Swarmers))
+            if (CurrentGame.LevelStyle == GameData.LevelType.Normal && !CurrentGame.BetweenPhases && _Swarm.Cleared(_Swarmers))
             {
                 if (!CurrentGame.PhaseTimerHeld)
                     CurrentGame.StartPhaseInterval();
@@ -450,7 +449,7 @@ namespace GalaxyRaiders
             if (CurrentGame.StartAttack)
             {
                 // Swarm, one formation at a time max
-                if (CurrentGame.LevelStyle == GameData.LevelType.Swarm)
+                if (CurrentGame.LevelStyle == GameData.LevelType.Normal)
                 {
                     int index = DrawableObject.GetRandomAvailable(_Swarmers.ToArray());
                     if (index > -1 && (_Swarmers[index].CanLeadFormation || _Swarm.NoLeadersLeft(_Swarmers)) && _Swarmers[index].AttachedToSwarm &&
@@ -600,7 +599,7 @@ namespace GalaxyRaiders
                 ToKill.SetToRegenerate(300);
 
             // Make sure we still have enemies in game
-            if (this.CurrentGame.LevelStyle == GameData.LevelType.Swarm && this._Swarm.Cleared(_Swarmers) && this.CurrentGame.Lives > -1)
+            if (this.CurrentGame.LevelStyle == GameData.LevelType.Normal && this._Swarm.Cleared(_Swarmers) && this.CurrentGame.Lives > -1)
             {
                 this._StatusPanel.Reset();
                 for(int i=0; i<this._Bullets.Length; i++)
@@ -780,7 +779,7 @@ namespace GalaxyRaiders
         {
             if (TelleFen.FileHandler.FileExists("Tellenex_Raiders_GameState"))
             {
-                if (TelleFen.FileHandler.LoadCollectionSettings("Tellenex_Raiders_GameState") == TelleFen.FileHandler.FileOpenResult.FileOpenSuccess)
+                if (TelleFen.FileHandler.LoadCollectionSettings("Tellenex_Raiders_GameState") == TelleFen.FileHandler.FileOpenResult.DataLoaded)
                 {
                     // Calculate the objects that need to be present
                     foreach (string ObjectName in FileHandler.LastLoadedObjectNames)
@@ -870,7 +869,7 @@ namespace GalaxyRaiders
         private void UpdatePlayerEngineTrail()
         {
             // Once the player is in play in these states, turn the engine flames off
-            if (CurrentGame.LevelStyle == GameData.LevelType.Swarm ||
+            if (CurrentGame.LevelStyle == GameData.LevelType.Normal ||
                 CurrentGame.LevelStyle == GameData.LevelType.Boss || (CurrentGame.LevelStyle == GameData.LevelType.Chase && CurrentGame.LevelComplete))
             {
                 if (_Player.State == Player.PlayState.InPlay && _PlayerEngineSystemIndex > -1)
