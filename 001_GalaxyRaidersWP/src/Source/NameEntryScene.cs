@@ -102,6 +102,7 @@ namespace GalaxyRaiders
 					break;
 				case "OK":
 					_Initials += Letters[_LetterIndex];
+					_LetterIndex = 0;
 					if (_Initials.Length == InitialsLength)
 						_Entry.Deactivate(_Initials);
 					break;
