@@ -38,7 +38,6 @@ namespace GalaxyRaiders
 			_Boards[1].Initialize(Font);
 			_Boards[2].Initialize(Font, "All Time Best");
 			Owner.Leaderboards["AllTimeBest"].RankedMessage = "You're in the all time best!";
-			Owner.Leaderboards["AllTimeBest"].Populate();
 
 			base.CompleteInitialization();
 		}
@@ -46,6 +45,7 @@ namespace GalaxyRaiders
 		public override void Reset()
 		{
 			_Background.Reset();
+			Owner.Leaderboards["AllTimeBest"].Populate();
 			_StartScreen.Activate();
 
 			// Start with the best board the last entry reached, if any

@@ -1,0 +1,110 @@
+using System;
+using Tellenex.ArcadeCollection;
+using TelleFen;
+using Xunit;
+
+namespace GalaxyRaiders.Tests
+{
+    /// <summary>
+    /// The cabinet's leaderboards and credits, on their local files.
+    /// </summary>
+    public class ArcadeRuleTests
+    {
+        private static Leaderboard LocalBoard(string File)
+        {
+            FileHandler.DeleteFile(File);
+            Leaderboard Board = new Leaderboard("Test", Guid.Empty, Guid.Empty, File, 10, 5);
+            Board.Generate(new[] { "AAA", "BBB" }, 1000, 100, new[] { "" });
+            return Board;
+        }
+
+        private static CreditHandler Credits(string Namespace, bool Fresh)
+        {
+            if (Fresh)
+            {
+                FileHandler.DeleteFile(Namespace + "_Credits");
+                FileHandler.DeleteFile(Namespace + "_Credits_Cache");
+            }
+            CreditHandler Handler = new CreditHandler(Namespace, Guid.NewGuid(), Guid.NewGuid()) { SimulateWebFailure = true };
+            Handler.Initialize();
+            return Handler;
+        }
+
+        [Fact]
+        public void RankIsThePlaceAScoreWouldTake()
+        {
+            Leaderboard Board = LocalBoard("Test_RankBoard");
+            Assert.Equal(-1, Board.BoardRank(0));
+            Assert.Equal(0, Board.BoardRank(1000));
+            Assert.Equal(5, Board.BoardRank(550));
+            Assert.Equal(-1, Board.BoardRank(50));
+        }
+
+        [Fact]
+        public void AddedEntryTakesItsPlaceAndPagesFollowTheBoard()
+        {
+            Leaderboard Board = LocalBoard("Test_AddBoard");
+            Assert.Equal("BBB", Board.GetPage(0)[1].Name);
+            Board.AttemptEntryAdd("NEW", 550, "");
+            Assert.Equal("NEW", Board.GetPage(1)[0].Name);
+            Assert.Equal(5, Board.GetPage(1).Count);
+            Assert.Equal(200, Board.GetPage(1)[4].Score);
+            Assert.Equal(200, Board.GetPage(2)[4].Score);
+
+            Leaderboard Kept = new Leaderboard("Test", Guid.Empty, Guid.Empty, "Test_AddBoard", 10, 5);
+            Kept.Populate();
+            Assert.True(Kept.IsAvailable);
+            Assert.Equal(Board.GetPage(1)[0].ToString(), Kept.GetPage(1)[0].ToString());
+
+            FileHandler.DeleteFile("Test_AddBoard");
+            Kept.Populate();
+            Assert.False(Kept.IsAvailable);
+        }
+
+        [Fact]
+        public void CreditsAreAllocatedRefundedAndUsedFromTheLocalBalance()
+        {
+            CreditHandler Handler = Credits("Test_Balance", true);
+            Assert.Equal(5, Handler.GameCreditAvailable);
+            Handler.AllocateCredit();
+            Assert.Equal(1, Handler.GameCreditAllocated);
+            Assert.Equal(4, Handler.GameCreditAvailable);
+            Handler.RefundCredit();
+            Assert.Equal(0, Handler.AllocatedCredits);
+
+            for (int Play = 1; Play <= 4; Play++)
+            {
+                Assert.False(Handler.CreditInDebt);
+                Handler.AllocateCredit();
+                Handler.UpdateUsedCredit();
+                Assert.Equal(50 - Play * 10, Handler.AvailableCredits);
+            }
+            Assert.True(Handler.CreditInDebt);
+            Assert.Equal(10, Credits("Test_Balance", false).AvailableCredits);
+        }
+
+        [Fact]
+        public void FailedWebUploadsAreCachedAndRetriedAtTheNextRefresh()
+        {
+            FileHandler.DeleteFile("Test_WebBoard");
+            FileHandler.DeleteFile("Test_WebBoard_Cache");
+            Leaderboard Board = new Leaderboard("Test", Guid.NewGuid(), Guid.NewGuid(), "Test_WebBoard", 10, 10) { SimulateWebFailure = true };
+            Board.Populate();
+            Board.AttemptEntryAdd("ABC", 500, "");
+            Assert.StartsWith("ABC,500,", Assert.Single(FileHandler.LoadPipeDelimitedFile("Test_WebBoard_Cache")));
+            Board.Populate();
+            Assert.StartsWith("ABC,500,", Assert.Single(FileHandler.LoadPipeDelimitedFile("Test_WebBoard_Cache")));
+            Assert.Equal("ABC", Board.GetPage(0)[0].Name);
+
+            CreditHandler Handler = Credits("Test_Offline", true);
+            Handler.AllocateCredit();
+            Handler.UpdateUsedCredit();
+            Assert.Equal("10", Assert.Single(FileHandler.LoadPipeDelimitedFile("Test_Offline_Credits_Cache")));
+            Handler.Refresh();
+            Assert.True(Handler.UnableToGetWebStats);
+            Handler.AllocateCredit();
+            Handler.UpdateUsedCredit();
+            Assert.Equal("20", Assert.Single(FileHandler.LoadPipeDelimitedFile("Test_Offline_Credits_Cache")));
+        }
+    }
+}
