@@ -224,6 +224,32 @@ namespace GalaxyRaiders.Tests
         }
 
         [Fact]
+        public void SwarmerTakenByANewWaveIsLeftToIt()
+        {
+            _Game.Do(() =>
+            {
+                GameplayScene Play = _Game.SceneNamed<GameplayScene>("GameplayScene");
+                Wave First = new Wave(Play, "Test_Wave1"), Second = new Wave(Play, "Test_Wave2");
+                List<Swarmer> Flight = Swarmers(Play, 2, 3);
+                try
+                {
+                    First.CreatePath(Wave.AttackPathDistance, 100, 400);
+                    Second.CreatePath(Wave.AttackPathDistance, 100, 400);
+                    First.AttachSwarmer(Flight[0]);
+                    First.AttachSwarmer(Flight[1]);
+                    Flight[0].Reset();
+                    Flight[0].SetTypeAndSwarmPosition(3, 1, 0);
+                    Second.AttachSwarmer(Flight[0]);
+
+                    for (int i = 0; i < 20; i++) First.Update();
+                    Assert.Equal(Vector2.Zero, Flight[0].Velocity);
+                    Assert.NotEqual(Vector2.Zero, Flight[1].Velocity);
+                }
+                finally { First.Dispose(); Second.Dispose(); StoreableObject.DisposeOfList(Flight.ToArray()); }
+            });
+        }
+
+        [Fact]
         public void GateThatFallsPastTheShipUnpassedIsMarkedMissed()
         {
             _Game.Do(() =>

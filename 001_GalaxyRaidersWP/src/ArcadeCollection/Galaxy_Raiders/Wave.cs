@@ -70,7 +70,7 @@ namespace GalaxyRaiders
         public void Update()
         {
             for (int i = 0; i < _AttachedSwarmers.Count; i++)
-                if (_AttachedSwarmers[i].Active)
+                if (_AttachedSwarmers[i].Active && _AttachedSwarmers[i].LastAttackPath == this)
                 {
                     WaveMemberStats Stats = _MemberStats[_AttachedSwarmers[i].ObjectName];
                     if (--Stats.UpdatesToStart < 1)
