@@ -6,6 +6,7 @@ namespace TelleFen
     // Emitter fires bursts of Particles from an origin point, as set up through the ParticleSystem that pools it.
     public class Emitter
     {
+        #region Attributes
         private Scene _Owner;
         private Particle[] _Particles;
 
@@ -43,7 +44,9 @@ namespace TelleFen
         private int _BurstsFired;
         private int _UpdatesToNextBurst;
         private int _PersistRemaining;
+        #endregion
 
+        #region Properties
         public bool Persistant { get; set; }
         public int PersistDuration { get; set; }
         public string AudioTrigger { get; set; }
@@ -61,7 +64,9 @@ namespace TelleFen
                 return false;
             }
         }
+        #endregion
 
+        #region Setup Methods
         // Index is the emitter's place in its ParticleSystem's pool.
         public Emitter(Scene Owner, int Index)
         {
@@ -134,7 +139,9 @@ namespace TelleFen
             _EndAlpha = EndAlpha;
             _AlphaSplit = AlphaSplit;
         }
+        #endregion
 
+        #region Running Methods
         // Starts emitting once StartDelay updates have passed.
         public void Activate(int StartDelay)
         {
@@ -214,5 +221,6 @@ namespace TelleFen
 
             if (!String.IsNullOrEmpty(AudioTrigger)) AudioHandler.PlaySound(AudioTrigger);
         }
+        #endregion
     }
 }
