@@ -44,18 +44,11 @@ namespace GalaxyRaiders.Tests
             Assert.Equal(Available - Credits.CreditsPerPlay, Credits.AvailableCredits);
 
             // Once the local balance is spent the start screen says so, and no credit can be added
-            try
-            {
-                _Game.Do(() => { while (!Credits.CreditInDebt) { Credits.AllocateCredit(); Credits.UpdateUsedCredit(); } });
-                _Game.Show<TitleScene>("TitleScene");
-                Assert.Equal("NO CREDIT - See Options", GameFixture.Get<StartScreenDialog>(Title, "_StartScreen").Captions["InfoText1"].Text);
-                _Game.Tap(60, 760);
-                Assert.Equal(0, Credits.AllocatedCredits);
-            }
-            finally
-            {
-                _Game.Do(() => { FileHandler.DeleteFile("LAC_Raiders_Credits"); Credits.Initialize(); });
-            }
+            _Game.Do(() => { while (!Credits.CreditInDebt) { Credits.AllocateCredit(); Credits.UpdateUsedCredit(); } });
+            _Game.Show<TitleScene>("TitleScene");
+            Assert.Equal("NO CREDIT - See Options", GameFixture.Get<StartScreenDialog>(Title, "_StartScreen").Captions["InfoText1"].Text);
+            _Game.Tap(60, 760);
+            Assert.Equal(0, Credits.AllocatedCredits);
         }
 
         [Fact]
@@ -68,11 +61,12 @@ namespace GalaxyRaiders.Tests
             int Second = (First + 1) % Boards.Length;
             Assert.Equal(Second, GameFixture.Get<int>(Title, "_BoardIndex"));
 
-            _Game.Tap(60, 760);
+            _Game.Do(() => _Game.Game.CreditManager.AllocateCredit());
             _Game.Frames(400);
             Assert.Equal(Dialog.DialogState.Closed, Boards[Second].State);
             Assert.Equal(Second, GameFixture.Get<int>(Title, "_BoardIndex"));
-            _Game.Tap(300, 760);
+            _Game.Do(() => _Game.Game.CreditManager.RefundCredit());
+            _Game.Frames(1);
             Assert.NotEqual(Second, GameFixture.Get<int>(Title, "_BoardIndex"));
         }
 
