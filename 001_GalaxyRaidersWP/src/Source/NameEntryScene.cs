@@ -15,7 +15,7 @@ namespace GalaxyRaiders
 		private const int InitialsLength = 3;
 
 		// The boards from the widest to the narrowest: the first one the score reaches is the best.
-		private const string BoardsByStanding = "AllTimeBest,ThisMonthsBest,LocalBest";
+		private static readonly string[] BoardsByStanding = { "AllTimeBest", "ThisMonthsBest", "LocalBest" };
 
 		private Background _Background;
 		private DialogBase _Entry;
@@ -35,7 +35,7 @@ namespace GalaxyRaiders
 			Texture2D ButtonSource = TextureHandler.Textures["LACC_Button"];
 
 			_Entry.AddCaption("Title", Font, "Enter Your Initials", new Vector2(Constants.ScreenWidth / 2f, 200f), Color.White, 1f, 0.5f, DialogText.Alignment.Centre, true);
-			for (int i = 0; i < BoardsByStanding.Split(',').Length; i++)
+			for (int i = 0; i < BoardsByStanding.Length; i++)
 				_Entry.AddCaption("Ranked" + i, Font, "", new Vector2(Constants.ScreenWidth / 2f, 240f + (i * LineHeight)), Color.Cyan, 1f, 0.5f, DialogText.Alignment.Centre, true);
 			_Entry.AddCaption("Initials", Font, "", new Vector2(Constants.ScreenWidth / 2f, 340f), Color.Yellow, 2f, 0.5f, DialogText.Alignment.Centre, true);
 
@@ -53,9 +53,9 @@ namespace GalaxyRaiders
 
 			// Show the message of each board the score reaches
 			_RankedBoards.Clear();
-			for (int i = 0; i < BoardsByStanding.Split(',').Length; i++)
+			for (int i = 0; i < BoardsByStanding.Length; i++)
 				_Entry.Captions["Ranked" + i].Text = "";
-			foreach (string BoardName in BoardsByStanding.Split(','))
+			foreach (string BoardName in BoardsByStanding)
 			{
 				if (Owner.Leaderboards[BoardName].BoardRank(CurrentGame.Score) > -1)
 				{

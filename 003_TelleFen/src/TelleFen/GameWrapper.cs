@@ -15,7 +15,6 @@ namespace TelleFen
     {
         #region Attributes ====================================================
         private GraphicsDeviceManager _Graphics;
-        private InputHandler _Input;
         private bool _PutAway;
 
         // The phone's touch screen and Back button, as this machine has them
@@ -52,11 +51,11 @@ namespace TelleFen
             TargetElapsedTime = TimeSpan.FromSeconds(1 / 30.0);
             Content.RootDirectory = "Content";
 
-            _Input = new InputHandler(this);
+            InputHandler Input = new InputHandler(this);
             SceneManager = new SceneHandler(this);
-            Services.AddService(typeof(InputHandler), _Input);
+            Services.AddService(typeof(InputHandler), Input);
             Services.AddService(typeof(SceneHandler), SceneManager);
-            Components.Add(_Input);
+            Components.Add(Input);
             Components.Add(SceneManager);
         }
 

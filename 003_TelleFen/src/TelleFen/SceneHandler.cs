@@ -52,7 +52,8 @@ namespace TelleFen
         /// </summary>
         public void SetFont(string AssetName)
         {
-            foreach (Scene Registered in _Scenes.Values) Registered.Font = Game.Content.Load<SpriteFont>(AssetName);
+            SpriteFont Font = Game.Content.Load<SpriteFont>(AssetName);
+            foreach (Scene Registered in _Scenes.Values) Registered.Font = Font;
         }
 
         /// <summary>
