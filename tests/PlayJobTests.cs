@@ -192,13 +192,12 @@ namespace GalaxyRaiders.Tests
             _Game.Until(() => _Game.Running<TitleScene>(), 100);
         }
 
-        [Fact]
-        public void GameOverWithARankingScoreLeadsToNameEntryAndTheBoard()
+        // Loses the last life with the given score, then enters BAA at name entry and waits for the title.
+        private void EndGameAndEnterName(GameplayScene Play, int Score)
         {
-            GameplayScene Play = _Game.Play();
             Player Ship = ShipOf(Play);
             _Game.Until(() => !Ship.IsInvulnerable, 1000);
-            _Game.Do(() => { _Game.CurrentGame.Lives = 0; _Game.CurrentGame.Score = 14000; FirstActive(Play).Position = Ship.Position; });
+            _Game.Do(() => { _Game.CurrentGame.Lives = 0; _Game.CurrentGame.Score = Score; FirstActive(Play).Position = Ship.Position; });
             _Game.Until(() => Ship.ReadyForRebirth, 100);
             Assert.True(_Game.CurrentGame.GameOver);
             _Game.Tap(240, 400);
@@ -209,6 +208,12 @@ namespace GalaxyRaiders.Tests
             _Game.Tap(380, 480);
             _Game.Tap(380, 480);
             _Game.Until(() => _Game.Running<TitleScene>(), 100);
+        }
+
+        [Fact]
+        public void GameOverWithARankingScoreLeadsToNameEntryAndTheBoard()
+        {
+            EndGameAndEnterName(_Game.Play(), 14000);
             TitleScene Title = (TitleScene)_Game.Scene;
             Leaderboard.Entry Added = _Game.Game.Leaderboards["LocalBest"].GetPage(0).First(E => E.Name == "BAA");
             Assert.Equal(_Game.CurrentGame.Score, Added.Score);
@@ -218,6 +223,7 @@ namespace GalaxyRaiders.Tests
         [Fact]
         public void GamePutAwayIsRestoredPausedAtTheNextStart()
         {
+            _Game.Do(() => _Game.Game.Leaderboards["AllTimeBest"].AttemptEntryAdd("PUT", 4400, ""));
             GameplayScene Play = _Game.Play();
             _Game.Do(() => _Game.CurrentGame.Score = 1234);
             _Game.Close();
@@ -231,7 +237,8 @@ namespace GalaxyRaiders.Tests
 
             _Game.Tap(92, 568);
             Assert.False(Play.Paused);
-            _Game.Show<TitleScene>("TitleScene");
+            EndGameAndEnterName(Play, 9000);
+            Assert.Contains(_Game.Game.Leaderboards["AllTimeBest"].GetPage(0), E => E.Name == "PUT" && E.Score == 4400);
             _Game.Play();
             Assert.False(Play.Paused);
             Assert.Equal(0, _Game.CurrentGame.Score);

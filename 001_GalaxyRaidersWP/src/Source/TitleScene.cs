@@ -38,6 +38,7 @@ namespace GalaxyRaiders
 			_Boards[1].Initialize(Font);
 			_Boards[2].Initialize(Font, "All Time Best");
 			Owner.Leaderboards["AllTimeBest"].RankedMessage = "You're in the all time best!";
+			Owner.Leaderboards["AllTimeBest"].Populate();
 
 			base.CompleteInitialization();
 		}
