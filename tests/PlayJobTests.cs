@@ -49,7 +49,12 @@ namespace GalaxyRaiders.Tests
             float X = Ship.Position.X;
             _Game.Do(() => _Game.Game.Touch(true, new Vector2(10, 710)));
             _Game.Frames(10);
-            _Game.Do(() => _Game.Game.Touch(false, new Vector2(10, 710)));
+            Assert.Equal(-Player.MaxMoveSpeed, Ship.Velocity.X);
+            // A small push of the stick, 15 of its 80 points left of centre, moves the ship slower
+            _Game.Do(() => _Game.Game.Touch(true, new Vector2(107, 710)));
+            _Game.Frames(2);
+            Assert.Equal(-2f, Ship.Velocity.X);
+            _Game.Do(() => _Game.Game.Touch(false, new Vector2(107, 710)));
             Assert.True(Ship.Position.X < X);
 
             int Lives = _Game.CurrentGame.Lives;
@@ -109,16 +114,20 @@ namespace GalaxyRaiders.Tests
             Shelter(Ship);
             Assert.Equal(GameData.LevelType.Chase, _Game.CurrentGame.LevelStyle);
             var Gates = GameFixture.Get<System.Collections.Generic.List<BonusGate>>(Play, "_Gates");
-            int Lives = _Game.CurrentGame.Lives, Score = _Game.CurrentGame.Score;
+            var Swarmers = GameFixture.Get<System.Collections.Generic.List<Swarmer>>(Play, "_Swarmers");
+            int Lives = _Game.CurrentGame.Lives, Score = _Game.CurrentGame.Score, MostInFlight = 0;
 
             // Steer through each gate as it comes down to the ship
             _Game.Until(() =>
             {
                 BonusGate Next = Gates.Where(G => G.Active && !G.Passed && G.Position.Y < 600).OrderByDescending(G => G.Position.Y).FirstOrDefault();
                 if (Next != null) Ship.Position.X = Next.Position.X + Next.Width / 2;
+                MostInFlight = System.Math.Max(MostInFlight, Swarmers.Count(S => S.Visible));
                 return GameFixture.Get<StatusPanel>(Play, "_StatusPanel").DisplayingBonusLevelResults;
             }, 1500);
 
+            // The swarmers of finished waves fly again in the later ones
+            Assert.True(Swarmers.Count <= MostInFlight + _Game.CurrentGame.WaveSwarmerCount);
             Assert.True(Gates.Count > 10);
             Assert.All(Gates, G => Assert.True(G.Passed));
             Assert.Equal(Lives + 1, _Game.CurrentGame.Lives);

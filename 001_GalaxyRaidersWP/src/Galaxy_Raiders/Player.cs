@@ -128,7 +128,7 @@ namespace GalaxyRaiders
             set
             {
                 if (State == PlayState.InPlay)
-                    Velocity.X = Math.Sign(value) * Math.Max(Math.Abs(value) / SensitivityModifier, MaxMoveSpeed);
+                    Velocity.X = Math.Sign(value) * Math.Min(Math.Abs(value) / SensitivityModifier, MaxMoveSpeed);
                 else
                     Velocity.X = 0;
             }

@@ -121,6 +121,8 @@ namespace GalaxyRaiders
                     Captions["Score_" + i].Text = _Board.GetPage(0)[i].Score.ToString();
                     Captions["Date_" + i].Text = _Board.GetPage(0)[i].DateAchieved.ToString("dd/MM/yyyy");
                 }
+                else
+                    Captions["Name_" + i].Text = Captions["Score_" + i].Text = Captions["Date_" + i].Text = "";
             }
 
             if ((State == DialogState.Displaying) && CreditAdded)

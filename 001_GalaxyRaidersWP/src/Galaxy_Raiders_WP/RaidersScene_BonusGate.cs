@@ -206,7 +206,7 @@ namespace GalaxyRaiders
                 }
             }
 
-            if (OneUp.Active && Position.Y < 600 && _FlyThroughArea.Contains((int)OneUp.Position.X, (int)OneUp.Position.Y))
+            if (OneUp.Active && !Passed && Position.Y < 600 && _FlyThroughArea.Contains((int)OneUp.Position.X, (int)OneUp.Position.Y))
             {
                 Passed = true;
                 _LeftSideMarker.FrameNo = 3;

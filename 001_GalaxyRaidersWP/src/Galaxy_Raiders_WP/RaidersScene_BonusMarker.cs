@@ -23,7 +23,7 @@ namespace GalaxyRaiders
 		public string ToDisplay
 		{
 			set { _ToDisplay = value;
-					Position -= _Owner.Font.MeasureString(value);
+					Position -= _Owner.Font.MeasureString(value) / 2.0f;
 					Fade = Color.White;
 					Active = true;
 					Visible = true; }

@@ -89,6 +89,7 @@ namespace GalaxyRaiders
         public void Reset()
         {
             _CellFormation.Clear();
+            _LongestRowWidth = 0f;
         }
 
         // Save and recover - store everything bar the drawable elements (we can iterate through those calling their own save/recoverfrom-m-restore)
@@ -180,7 +181,7 @@ namespace GalaxyRaiders
             {
                 SuggestedCell = Swarmers[LeadManIndex].SwarmCell + (_CellFormation[SuggestedRow].CellCount - _CellFormation[Swarmers[LeadManIndex].SwarmRow].CellCount) / 2;
                 // For odd numbers, lean right when decreasing, left when increasing
-                if ((_CellFormation[SuggestedRow].CellCount - _CellFormation[Swarmers[LeadManIndex].SwarmRow].CellCount) % 2 > 0)
+                if ((_CellFormation[SuggestedRow].CellCount - _CellFormation[Swarmers[LeadManIndex].SwarmRow].CellCount) % 2 != 0)
                     SuggestedCell -= Utility.GetNextRandom(1);
                 else
                     SuggestedCell += Utility.GetNextRandomSign(true);

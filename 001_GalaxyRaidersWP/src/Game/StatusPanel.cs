@@ -163,10 +163,10 @@ namespace GalaxyRaiders
                 _Owner.SpriteRenderer.DrawString(_Owner.Font, "Round:" + (_Owner.CurrentGame.Level + 1), Vector2.Zero, Color.White);
 
                 _Owner.SpriteRenderer.DrawString(_Owner.Font, "Score:" + _Owner.CurrentGame.Score,
-                    new Vector2((Constants.ScreenWidth - _Owner.Font.MeasureString("Score: " + _Owner.CurrentGame.Score).X) / 2.0f, 0.0f), Color.White);
+                    new Vector2((Constants.ScreenWidth - _Owner.Font.MeasureString("Score:" + _Owner.CurrentGame.Score).X) / 2.0f, 0.0f), Color.White);
 
                 _Owner.SpriteRenderer.DrawString(_Owner.Font, "Lives:" + Math.Max(0, _Owner.CurrentGame.Lives),
-                    new Vector2(Constants.ScreenWidth - _Owner.Font.MeasureString("Lives: " + Math.Max(0, _Owner.CurrentGame.Lives)).X, 0.0f), Color.White);
+                    new Vector2(Constants.ScreenWidth - _Owner.Font.MeasureString("Lives:" + Math.Max(0, _Owner.CurrentGame.Lives)).X, 0.0f), Color.White);
 
                 foreach (KeyValuePair<string, DisplayData> DisplayData in _DisplayPrompts)
                 {
@@ -273,6 +273,10 @@ namespace GalaxyRaiders
             SetPromptDisplayed("***Bonus Results***", -1);
             SetPromptDisplayed("Gates Cleared", -1);
             SetPromptDisplayed("Bonus Value", -1);
+
+            // With no gates cleared there is nothing to count up, so the prompt shows at once.
+            if (_ClearedGates == 0)
+                SetPromptDisplayed("Touch to Continue", -1);
         }
 
         #endregion

@@ -407,7 +407,7 @@ namespace GalaxyRaiders
             for (int i = 1; i < _SwarmRowCellCounts.Count; i++)
             {
                 _SwarmRowEnemyTypes.Add(Math.Abs(_SwarmRowEnemyTypes[i - 1] - (Level * i) + SwarmsInLevel) % 8);
-                EnemyTypesOn &= _SwarmRowEnemyTypes[i] < 1;
+                EnemyTypesOn |= _SwarmRowEnemyTypes[i] < 1;
             }
             if (!EnemyTypesOn)
                 _SwarmRowEnemyTypes[Math.Abs((_SwarmRowEnemyTypes[0] - (Level * SwarmsInLevel)) % (_SwarmRowCellCounts.Count - 1)) + 1] = 0;

@@ -530,7 +530,7 @@ namespace GalaxyRaiders
             {
                 Swarmer newSwarmer;
                 int swarmIndex = DrawableObject.GetFirstAvailable(_Swarmers.ToArray());
-                if (swarmIndex < 1)
+                if (swarmIndex < 0)
                 {
                     newSwarmer = new Swarmer(this, "Swarmer" + _Swarmers.Count.ToString());
                     _Swarmers.Add(newSwarmer);

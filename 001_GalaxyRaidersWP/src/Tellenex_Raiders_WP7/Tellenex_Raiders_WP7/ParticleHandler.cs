@@ -47,7 +47,7 @@ namespace GalaxyRaiders
 
         public int InitiateStarburst(string TextureName, int LayerIndex, Vector2 Location, Color Tint)
         {
-            int newEmitter = InitialiseEmitter(15, 15, 1, 1, new Point(30, 45));
+            int newEmitter = InitialiseEmitter(15, Tint, 15, 1, 1, new Point(30, 45));
             SetPositionAndDirection(Location, 0.0f, (float)Math.PI);
             SetStartRanges(new Vector2(0.0f, (float)(Math.PI * 2.0f)), new Vector2(0.45f, 0.75f));
             SetSpeedRanges(new Vector2(2.5f, 5.0f), new Vector2(0.025f, 0.15f), Vector2.One);
@@ -71,7 +71,7 @@ namespace GalaxyRaiders
 
         public int InitiateTrail(string TextureName, int LayerIndex, Vector2 Location, Color Tint, int ParticlesPerBurst, int UpdatesBetweenBursts)
         {
-            int newEmitter = InitialiseEmitter(100, ParticlesPerBurst, 1, UpdatesBetweenBursts, new Point(30, 45));
+            int newEmitter = InitialiseEmitter(100, Tint, ParticlesPerBurst, 1, UpdatesBetweenBursts, new Point(30, 45));
             SetPositionAndDirection(Location, 0.0f, (float)Math.PI);
             SetStartRanges(new Vector2(0.0f, (float)(Math.PI * 2.0f)), new Vector2(0.5f, 1.25f));
             SetSpeedRanges(new Vector2(1.5f, 3.5f), new Vector2(0.025f, 0.15f), new Vector2(0.9f, 0.975f));
