@@ -1,4 +1,8 @@
 using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using Tellenex.ArcadeCollection;
 using TelleFen;
 using Xunit;
@@ -16,6 +20,45 @@ namespace GalaxyRaiders.Tests
             Leaderboard Board = new Leaderboard("Test", Guid.Empty, Guid.Empty, File, 10, 5);
             Board.Generate(new[] { "AAA", "BBB" }, 1000, 100, new[] { "" });
             return Board;
+        }
+
+        /// <summary>
+        /// Answers for the arcade web service on this machine, as the proxy of the boards' requests: OK to an
+        /// added entry, and the given records to a board download, each reply sent in chunks of unstated length.
+        /// </summary>
+        private sealed class LocalService : IDisposable
+        {
+            private readonly TcpListener _Listener = new TcpListener(IPAddress.Loopback, 0);
+            private readonly IWebProxy _Proxy = WebRequest.DefaultWebProxy;
+
+            public LocalService(string Board)
+            {
+                _Listener.Start();
+                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)_Listener.LocalEndpoint).Port);
+                new Thread(() =>
+                {
+                    try
+                    {
+                        while (true)
+                            using (TcpClient Client = _Listener.AcceptTcpClient())
+                            using (StreamReader Request = new StreamReader(Client.GetStream()))
+                            {
+                                string Line = Request.ReadLine(), Body = Line.Contains("action=getboard") ? Board : "OK";
+                                while (Request.ReadLine() != "") { }
+                                byte[] Reply = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nTransfer-Encoding: chunked\r\nConnection: close\r\n\r\n" +
+                                    (Body.Length > 0 ? Body.Length.ToString("x") + "\r\n" + Body + "\r\n" : "") + "0\r\n\r\n");
+                                Client.GetStream().Write(Reply, 0, Reply.Length);
+                            }
+                    }
+                    catch (SocketException) { }
+                }) { IsBackground = true }.Start();
+            }
+
+            public void Dispose()
+            {
+                _Listener.Stop();
+                WebRequest.DefaultWebProxy = _Proxy;
+            }
         }
 
         private static CreditHandler Credits(string Namespace, bool Fresh)
@@ -81,6 +124,23 @@ namespace GalaxyRaiders.Tests
             }
             Assert.True(Handler.CreditInDebt);
             Assert.Equal(10, Credits("Test_Balance", false).AvailableCredits);
+        }
+
+        [Fact]
+        public void WebBoardTakesTheServiceReplyOfAnyLengthAndPassesOverWhatIsNoEntry()
+        {
+            FileHandler.DeleteFile("Test_Served");
+            FileHandler.DeleteFile("Test_Served_Cache");
+            using (new LocalService("BBB,700,02012026,|no entry"))
+            {
+                Leaderboard Board = new Leaderboard("Test", Guid.NewGuid(), Guid.NewGuid(), "Test_Served", 10, 10);
+                // An entry with no name goes up too; the board then comes down and is kept
+                Board.AttemptEntryAdd("", 700, "");
+                Assert.True(SpinWait.SpinUntil(() => FileHandler.FileExists("Test_Served"), 10000));
+                Assert.Equal("BBB", Board.GetPage(0)[0].Name);
+                Assert.Equal("BBB,700,02012026,", Assert.Single(FileHandler.LoadPipeDelimitedFile("Test_Served")));
+                Assert.False(FileHandler.FileExists("Test_Served_Cache"));
+            }
         }
 
         [Fact]

@@ -47,24 +47,31 @@ namespace Tellenex.ArcadeCollection
 		public static string GetWebReturnString(IAsyncResult Result)
 		{
 	    	string returnString = WebNetworkError;
+            HttpWebResponse response = null;
             try
             {
                 HttpWebRequest request = (HttpWebRequest)Result.AsyncState;
-                HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(Result);
+                response = (HttpWebResponse)request.EndGetResponse(Result);
 				
                 if (response.StatusCode == HttpStatusCode.OK || (response.StatusDescription == "OK"))
                 {
                     using (Stream postData = response.GetResponseStream())
                     {
-                        byte[] readBytes = new byte[response.ContentLength];
-                        int offset = 0;
-                        int read;
-                        while (offset < readBytes.Length && (read = postData.Read(readBytes, offset, readBytes.Length - offset)) > 0)
+                        // A reply of unknown length (-1), such as a chunked one, is read to its end.
+                        if (response.ContentLength < 0)
+                            returnString = new StreamReader(postData, new UTF8Encoding()).ReadToEnd();
+                        else
                         {
-                            offset += read;
-                        }
+                            byte[] readBytes = new byte[response.ContentLength];
+                            int offset = 0;
+                            int read;
+                            while (offset < readBytes.Length && (read = postData.Read(readBytes, offset, readBytes.Length - offset)) > 0)
+                            {
+                                offset += read;
+                            }
 
-                        returnString = new UTF8Encoding().GetString(readBytes, 0, offset);
+                            returnString = new UTF8Encoding().GetString(readBytes, 0, offset);
+                        }
 
                         postData.Close();
                         response.Close();
@@ -73,6 +80,11 @@ namespace Tellenex.ArcadeCollection
             }
             catch
             {
+            }
+            finally
+            {
+                if (response != null)
+                    response.Close();
             }
 
 			return returnString;

@@ -245,7 +245,7 @@ namespace Tellenex.ArcadeCollection
       lock (this)
       {
         if (_IsAvailable && PageIndex > -1 &&
-          PageIndex < _TotalEntryCount / _EntriesPerPage)
+          PageIndex * _EntriesPerPage < _TotalEntryCount)
         {
           // Check whether we need to update the cache.
           if (_HasRefreshed || PageIndex != _LastDisplayedPageIndex)
@@ -368,7 +368,7 @@ namespace Tellenex.ArcadeCollection
           "date=" + DateAchieved.ToString("ddMMyyyy") + "&" +
           "other=" + Uri.EscapeDataString(AdditionalInformation ?? "") + "&" +
           "hash=" + Helpers.GenerateHashCode((_GameNamespace + _WebKey.ToString()).ToLower(), _SecretKey.ToString()) + "&" +
-          "sum=" + (Score % Name.Length).ToString();
+          "sum=" + (Score % Math.Max(Name.Length, 1)).ToString();
         HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(new Uri(ServiceURL + "?" + URI));
 
         webRequest.BeginGetResponse(new AsyncCallback(HandleWebAddAttemptCallback), webRequest);
@@ -400,30 +400,33 @@ namespace Tellenex.ArcadeCollection
     private void HandleWebAddAttemptCallback(IAsyncResult Result)
     {
       string result = Helpers.GetWebReturnString(Result);
-      _WebActionInProgress = false;
-      // The success or failure upload command of a non-cached entry.
-      // If it's been added on the web, download the web version;
-      // otherwise add the entry to the local board and cache it.
-      if (!_TempEntryIsFromCache)
+      lock (this)
       {
-        if (!result.StartsWith("ERROR:"))
-          AttemptBoardDownloadFromWeb();
-        else
+        _WebActionInProgress = false;
+        // The success or failure upload command of a non-cached entry.
+        // If it's been added on the web, download the web version;
+        // otherwise add the entry to the local board and cache it.
+        if (!_TempEntryIsFromCache)
         {
-          AddToLocalBoard(_TempEntry.Name, _TempEntry.Score, _TempEntry.AdditionalInformation);
-          CacheFailedWebEntry(_TempEntry.Name, _TempEntry.Score, _TempEntry.AdditionalInformation);
+          if (!result.StartsWith("ERROR:"))
+            AttemptBoardDownloadFromWeb();
+          else
+          {
+            AddToLocalBoard(_TempEntry.Name, _TempEntry.Score, _TempEntry.AdditionalInformation);
+            CacheFailedWebEntry(_TempEntry.Name, _TempEntry.Score, _TempEntry.AdditionalInformation);
+          }
         }
-      }
-      else // This is the case of an attempted re-upload of a cached entry.
-      {
-        if (result.StartsWith("ERROR:"))
-          HandleCachedEntryUploadFail();
-        else // Move to the next cached entry upload.
+        else // This is the case of an attempted re-upload of a cached entry.
         {
-          _CurrentCacheEntryIndex++;
-          AttemptNextCachedEntryUpload();
+          if (result.StartsWith("ERROR:"))
+            HandleCachedEntryUploadFail();
+          else // Move to the next cached entry upload.
+          {
+            _CurrentCacheEntryIndex++;
+            AttemptNextCachedEntryUpload();
+          }
         }
-      }
+      } // lock(this)
     }
     /// <summary>
     /// Caches away a failed web leaderboard entry for uploading later.
@@ -541,21 +544,26 @@ namespace Tellenex.ArcadeCollection
     private void HandleWebDownloadAttemptCallback(IAsyncResult Result)
     {
       string result = Helpers.GetWebReturnString(Result);
-      _WebActionInProgress = false;
-      _Entries.Clear();
-      
-      // A leading < denotes an error page.
-      if (result.StartsWith("ERROR:") || result.Trim().StartsWith("<"))
-        _IsAvailable = LoadFromLocalFile();
-      else
+      lock (this)
       {
-        foreach (string e in result.Split(new char[] { '|' }))
-          _Entries.Add(Entry.Parse(e));
+        _WebActionInProgress = false;
+        _Entries.Clear();
 
-        _IsAvailable = true;
-        _HasRefreshed = true;
-        StoreLocally();
-      }
+        // A leading < denotes an error page.
+        if (result.StartsWith("ERROR:") || result.Trim().StartsWith("<"))
+          _IsAvailable = LoadFromLocalFile();
+        else
+        {
+          // An empty board, or a record that is not an entry, adds nothing.
+          foreach (string e in result.Split(new char[] { '|' }))
+            if (EntrySplitter.IsMatch(e))
+              _Entries.Add(Entry.Parse(e));
+
+          _IsAvailable = true;
+          _HasRefreshed = true;
+          StoreLocally();
+        }
+      } // lock(this)
     }
   }
 }
