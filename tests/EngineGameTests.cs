@@ -14,6 +14,8 @@ namespace GalaxyRaiders.Tests
         private readonly GameFixture _Game;
         public EngineGameTests(GameFixture Game) { _Game = Game; }
 
+        private class FadesOutOnly : Scene { public FadesOutOnly(GameWrapper Owner) : base(Owner, false, true) { } }
+
         [Fact]
         public void RunningSceneFadesOutBeforeTheNextFadesIn()
         {
@@ -38,6 +40,19 @@ namespace GalaxyRaiders.Tests
             Assert.Equal(Scene.SceneStatus.Starting, Options.Status);
             _Game.Until(() => Options.Status == Scene.SceneStatus.Running, 20);
             _Game.Show<TitleScene>("TitleScene");
+
+            // A scene that fades out but not in is clear of its last fade when it runs again
+            _Game.Do(() =>
+            {
+                Scene Plain = new FadesOutOnly(_Game.Game);
+                Plain.Activate();
+                Plain.Deactivate();
+                for (int i = 0; i < 16; i++) Plain.Update(new GameTime());
+                Assert.Equal(Scene.SceneStatus.Exited, Plain.Status);
+                Plain.Activate();
+                Assert.Equal(Scene.SceneStatus.Running, Plain.Status);
+                Assert.Equal(0, GameFixture.Get<int>(Plain, "_AlphaLevel"));
+            });
         }
 
         private int Live(ParticleSystem Particles)
@@ -95,6 +110,27 @@ namespace GalaxyRaiders.Tests
                 Particles.DeactivateEmitter(Index);
                 Run(Particles, 60);
                 Assert.False(Particles.EmitterIsRunning(Index));
+            });
+        }
+
+        [Fact]
+        public void ParticleAlphaGoesFromStartThroughMiddleToEnd()
+        {
+            _Game.Do(() =>
+            {
+                // Half a step an update in, and a fall from start to middle followed by a rise to the end
+                Particle Slow = new Particle(_Game.Scene), Turning = new Particle(_Game.Scene);
+                Slow.SetLifespan(100);
+                Slow.SetRenderingValues("FX_Fireball", 1, Color.White, 0, 25, 0);
+                Slow.Activate(0.5f);
+                Turning.SetLifespan(100);
+                Turning.SetRenderingValues("FX_Fireball", 1, Color.White, 225, 25, 125);
+                Turning.Activate(0.5f);
+                for (int i = 0; i < 50; i++) { Slow.Update(); Turning.Update(); }
+                Assert.Equal(25, Slow.Fade.A);
+                Assert.Equal(25, Turning.Fade.A);
+                for (int i = 0; i < 49; i++) Turning.Update();
+                Assert.Equal(123, Turning.Fade.A);
             });
         }
 

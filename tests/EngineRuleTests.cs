@@ -32,6 +32,7 @@ namespace GalaxyRaiders.Tests
         public void CirclesAndRectanglesCollideWhenTheyOverlap()
         {
             Assert.NotNull(Circle(0, 0, 10).CheckCollision(Circle(10, 0, 10)));
+            Assert.NotNull(Circle(0, 0, 10).CheckCollision(Circle(18, 0, 10)));
             Assert.Null(Circle(0, 0, 10).CheckCollision(Circle(20, 0, 10)));
 
             Assert.NotNull(Box(100, 100, 20).CheckCollision(Circle(113, 100, 5)));
@@ -79,6 +80,7 @@ namespace GalaxyRaiders.Tests
         {
             FileHandler.DeleteFile("Test_Missing");
             Assert.Equal(FileHandler.FileOpenResult.FileNotFound, FileHandler.LoadCollectionSettings("Test_Missing"));
+            Assert.Null(FileHandler.LoadPipeDelimitedFile("Test_Missing"));
             FileHandler.SavePipeDelimitedFile("Test_Empty", new string[0], true);
             Assert.Equal(FileHandler.FileOpenResult.NoData, FileHandler.LoadCollectionSettings("Test_Empty"));
 
@@ -141,6 +143,13 @@ namespace GalaxyRaiders.Tests
             Assert.Equal(-1, Map.GetTile(3, 0));
             Assert.Equal(new Vector2(64, 16), Map.GetTileObject(2, 1).Position);
             Assert.Equal(new Point(2, 1), Map.TileFromWorldCoordinates(new Vector2(70, 20)));
+
+            // Scrolled to a point, the map puts it at the centre of the upright screen, or stops at its edges
+            Map.SetScrollOverspill(100);
+            Map.SetScrollOrigin(new Vector2(500, 500));
+            Assert.Equal(new Vector2(500 - 240, 500 - 400), Map.Origin);
+            Map.SetScrollOrigin(new Vector2(5000, 5000));
+            Assert.Equal(new Vector2(103 * 32 - (480 + 16), 102 * 16 - (800 + 8)), Map.Origin);
         }
     }
 }

@@ -88,8 +88,10 @@ namespace TelleFen
         public bool TiltControlAvailable { get { return _AccelerometerReady; } }
         public Vector3 TiltData {
             get { 
-                if (_AccelerometerReady) return _TiltData; 
-                else return Vector3.Zero;
+                lock (this) {
+                    if (_AccelerometerReady) return _TiltData; 
+                    else return Vector3.Zero;
+                }
             }
         }
         #endregion
@@ -240,7 +242,7 @@ namespace TelleFen
         /// <summary>
         /// Assign the given tilt data as the "zero" point for measurement.
         /// </summary>
-        public void CalibrateAccelerometer() { _TiltZeroPoint = _RawTiltData; }
+        public void CalibrateAccelerometer() { lock (this) _TiltZeroPoint = _RawTiltData; }
 
         /// <summary>
         /// Assign the given tilt data as the "zero" point for measurement.
@@ -252,13 +254,17 @@ namespace TelleFen
         /// </summary>
         void UpdateTiltData(object Sender, AccelerometerReadingEventArgs e)
         {
-            // Acquire raw X-Y-Z axis tilt data and store in a tilt position data struct
-            _RawTiltData.X = (float)e.X;
-            _RawTiltData.Y = (float)e.Y;
-            _RawTiltData.Z = (float)e.Z;
+            // The sensor reports on its own thread: readers take the same lock
+            lock (this)
+            {
+                // Acquire raw X-Y-Z axis tilt data and store in a tilt position data struct
+                _RawTiltData.X = (float)e.X;
+                _RawTiltData.Y = (float)e.Y;
+                _RawTiltData.Z = (float)e.Z;
 
-            // Deduct the zero-point offset and then scale according to sensitivity settings
-            _TiltData =  (_RawTiltData - _TiltZeroPoint) * _TiltSensitivity;
+                // Deduct the zero-point offset and then scale according to sensitivity settings
+                _TiltData =  (_RawTiltData - _TiltZeroPoint) * _TiltSensitivity;
+            }
         }
         #endregion
     }

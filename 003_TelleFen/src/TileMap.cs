@@ -134,13 +134,13 @@ namespace TelleFen
         public void SetScrollOrigin(Vector2 Location)
         {
             // Override origin point, clamped to acceptable ranges
-            Origin.X = MathHelper.Clamp(Location.X - Constants.ScreenHeight / 2f, // Preferred origin point
+            Origin.X = MathHelper.Clamp(Location.X - Constants.ScreenWidth / 2f, // Preferred origin point
                                         -(TileDimensions.X * _ScrollOverspill.X + TileDimensions.X / 2f), // Left-most acceptable scrollling destination
-                                        (MapDimensions.X + _ScrollOverspill.Width) * TileDimensions.X - (Constants.ScreenHeight + TileDimensions.X / 2f) // Right-most acceptable scrolling destination
+                                        (MapDimensions.X + _ScrollOverspill.Width) * TileDimensions.X - (Constants.ScreenWidth + TileDimensions.X / 2f) // Right-most acceptable scrolling destination
                                        );
-            Origin.Y = MathHelper.Clamp(Location.Y - Constants.ScreenWidth / 2f,  // Preferred origin point
+            Origin.Y = MathHelper.Clamp(Location.Y - Constants.ScreenHeight / 2f,  // Preferred origin point
                                         -(TileDimensions.Y * _ScrollOverspill.Y + TileDimensions.Y / 2f), // Top-most acceptable scrolling destination
-                                        (MapDimensions.Y + _ScrollOverspill.Height) * TileDimensions.Y - (Constants.ScreenWidth + TileDimensions.Y / 2f) // Bottom-most acceptable scrolling destination
+                                        (MapDimensions.Y + _ScrollOverspill.Height) * TileDimensions.Y - (Constants.ScreenHeight + TileDimensions.Y / 2f) // Bottom-most acceptable scrolling destination
                                        );
 
             // Update objects attached to this map

@@ -20,7 +20,7 @@ namespace TelleFen
             float Angle = Utility.PointToPointAngle(Origin, Target);
             Vector2 Dimensions = new Vector2(Vector2.Distance(Origin, Target), Thickness);
 
-            Renderer.Draw(Source, Origin, null, Tint, Angle, new Vector2(0, Thickness/2), Dimensions, SpriteEffects.None, Depth);
+            Renderer.Draw(Source, Origin, null, Tint, Angle, new Vector2(0, Source.Height/2f), Dimensions, SpriteEffects.None, Depth);
         }
 
         public static void Box(SpriteBatch Renderer, Texture2D Source, Vector2 Origin, Vector2 Target,

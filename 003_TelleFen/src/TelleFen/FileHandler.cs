@@ -82,7 +82,8 @@ namespace TelleFen
 
         public static bool FileExists(string FileName)
         {
-            return IsolatedStorageFile.GetUserStoreForApplication().FileExists(FileName);
+            using (IsolatedStorageFile Store = IsolatedStorageFile.GetUserStoreForApplication())
+                return Store.FileExists(FileName);
         }
 
         public static void DeleteFile(string FileName)
@@ -91,7 +92,8 @@ namespace TelleFen
             {
                 if (FileExists(FileName))
                 {
-                    IsolatedStorageFile.GetUserStoreForApplication().DeleteFile(FileName);
+                    using (IsolatedStorageFile Store = IsolatedStorageFile.GetUserStoreForApplication())
+                        Store.DeleteFile(FileName);
                 }
             }
         }
@@ -162,6 +164,10 @@ namespace TelleFen
         {
             FileOpenResult Result = LoadCollectionSettings(FileNameAndPath);
 
+            if (Result == FileOpenResult.DataLoaded && (_StoreableCollection.IsNull() || !_StoreableCollection.ContainsKey(CollectionName)))
+            {
+                Result = FileOpenResult.InvalidCollection;
+            }
             if (Result == FileOpenResult.DataLoaded)
             {
                 RestoreCollectionSettings(CollectionName);
@@ -347,6 +353,10 @@ namespace TelleFen
         public static List<string> LoadPipeDelimitedFile(string FileNameAndPath)
         {
             List<string> Entries = null;
+            if (!FileExists(FileNameAndPath))
+            {
+                return Entries;
+            }
             lock (_LockController)
             {
                 IsolatedStorageFileStream FileStream =

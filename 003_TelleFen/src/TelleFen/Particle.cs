@@ -19,6 +19,7 @@ namespace TelleFen
         private int _RemainingLifespan = 0;
         private int _AlphaSplitUpdate = 0;
         private float _AlphaStep = 0;
+        private float _Alpha = 0;
 
         public Vector2 GravityDirection { get; set; }
 
@@ -46,7 +47,8 @@ namespace TelleFen
                 {
                     CalculateAlphaStep(_RemainingLifespan, true);
                 }
-                Fade.A = (byte)MathHelper.Clamp(Fade.A + _AlphaStep, 0f, 255f);
+                _Alpha = MathHelper.Clamp(_Alpha + _AlphaStep, 0f, 255f);
+                Fade.A = (byte)_Alpha;
 
                 if ((_RemainingLifespan-=1) < 1)
                 {
@@ -99,6 +101,7 @@ namespace TelleFen
         public void Activate()
         {
             Fade.A = (byte)_AlphaTargetValues.X;
+            _Alpha = _AlphaTargetValues.X;
             CalculateAlphaStep(_RemainingLifespan - _AlphaSplitUpdate, false);
             Active = true;
             Visible = true;
@@ -144,11 +147,11 @@ namespace TelleFen
         {
             if (!FadingOut)
             {
-                _AlphaStep = (float)Math.Abs(_AlphaTargetValues.X - _AlphaTargetValues.Y) / UpdatesForTransition;
+                _AlphaStep = (_AlphaTargetValues.Y - _AlphaTargetValues.X) / UpdatesForTransition;
             }
             else
             {
-                _AlphaStep = -((float)Math.Abs(_AlphaTargetValues.Y - _AlphaTargetValues.Z) / UpdatesForTransition);
+                _AlphaStep = (_AlphaTargetValues.Z - _AlphaTargetValues.Y) / UpdatesForTransition;
             }
         }
     }

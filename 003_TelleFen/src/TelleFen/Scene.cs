@@ -129,6 +129,7 @@ namespace TelleFen
 
             if(!_FadesIn)
             {
+                _AlphaLevel = 0; // a fade out left on the last run must not cover this one
                 CompleteActivation();
                 return;
             }

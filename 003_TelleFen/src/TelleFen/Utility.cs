@@ -75,7 +75,7 @@ namespace TelleFen
         public static int GetNextRandom(int Minimum, int Maximum)
         {
             if(_RandomGenerator == null) _RandomGenerator = new Random();
-            if(Minimum == Maximum) return 0; // for NextInt32 bound errors.
+            if(Minimum == Maximum) return Minimum; // for NextInt32 bound errors.
             return _RandomGenerator.Next(Minimum,Maximum);
         }
 
@@ -164,7 +164,7 @@ namespace TelleFen
         public static Dictionary<string,string> ListToDictionary(this List<string> ToConvert)
         {
             Dictionary<string,string> Result = new Dictionary<string, string>();
-            foreach(string Datum in ToConvert) if(Datum.IndexOf(":") > 1) Result.Add(Datum.Split(':')[0],Datum.Split(':')[1]);
+            foreach(string Datum in ToConvert) if(Datum.IndexOf(":") > 0) Result[Datum.Split(':')[0]] = Datum.Split(':')[1];
             return Result;
         }
 

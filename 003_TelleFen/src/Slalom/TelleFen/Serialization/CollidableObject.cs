@@ -107,7 +107,7 @@ namespace TelleFen
 
             AddStoredSetting("LPC_Shape", (int)CollisionShape);
             if (_Shape == Shape.Circle)
-                AddStoredSetting("LPC_Radius", Convert.ToInt32(_CollisionRadius));
+                AddStoredSetting("LPC_Radius", _CollisionRadius);
             else
             {
                 AddStoredSetting("LPC_Left", _CollisionArea.X);
@@ -161,7 +161,7 @@ namespace TelleFen
                 {
                     if (CheckAgainst.CollisionShape == Shape.Circle)
                     {
-                        if (Vector2.DistanceSquared(Position, CheckAgainst.Position) < (CollisionRadiusSquared + CheckAgainst.CollisionRadiusSquared))
+                        if (Vector2.DistanceSquared(Position, CheckAgainst.Position) < (CollisionRadius + CheckAgainst.CollisionRadius) * (CollisionRadius + CheckAgainst.CollisionRadius))
                             return CheckAgainst;
                     }
                     else if (CheckCircleToRectangle(Position, CollisionRadiusSquared, CheckAgainst.CollisionArea))
@@ -243,7 +243,7 @@ namespace TelleFen
         #region Support Methods
         CollidableObject CheckCircleToCircle(CollidableObject CheckAgainst)
         {
-            if (Vector2.DistanceSquared(Position, CheckAgainst.Position) < (CollisionRadiusSquared + CheckAgainst.CollisionRadiusSquared))
+            if (Vector2.DistanceSquared(Position, CheckAgainst.Position) < (CollisionRadius + CheckAgainst.CollisionRadius) * (CollisionRadius + CheckAgainst.CollisionRadius))
                 return CheckAgainst;
 
             return null;
