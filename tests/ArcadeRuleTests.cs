@@ -44,13 +44,13 @@ namespace GalaxyRaiders.Tests
                             using (StreamReader Request = new StreamReader(Client.GetStream()))
                             {
                                 string Line = Request.ReadLine(), Body = Line.Contains("action=getboard") ? Board : "OK";
-                                while (Request.ReadLine() != "") { }
+                                while (!string.IsNullOrEmpty(Request.ReadLine())) { }
                                 byte[] Reply = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nTransfer-Encoding: chunked\r\nConnection: close\r\n\r\n" +
                                     (Body.Length > 0 ? Body.Length.ToString("x") + "\r\n" + Body + "\r\n" : "") + "0\r\n\r\n");
                                 Client.GetStream().Write(Reply, 0, Reply.Length);
                             }
                     }
-                    catch (SocketException) { }
+                    catch (Exception) { } // the listener stopped, or a request broke off
                 }) { IsBackground = true }.Start();
             }
 
