@@ -111,7 +111,7 @@ namespace TelleFen
         /// <summary>
         /// Used to indicate external media playback from the media player
         /// </summary>
-        public static bool ExtenalMusic = false;
+        public static bool ExternalMusic = false;
         #endregion
 
         #region Public Methods ================================================
@@ -141,7 +141,7 @@ namespace TelleFen
 
             // Set flags
             PCAndZune = false;
-            ExtenalMusic = false;
+            ExternalMusic = false;
         }
 
         /// <summary>
@@ -265,7 +265,7 @@ namespace TelleFen
         /// <param name="Repeating">Whether the track should loop.</param>
         public static void PlayTune(string BankName, bool Repeating)
         {
-            if (!PCAndZune && !ExtenalMusic)
+            if (!PCAndZune && !ExternalMusic)
             { 
                 MediaPlayer.IsRepeating = Repeating;
                 MediaPlayer.Volume = Math.Max(_BaseMusicVolume, 0.0001f);
@@ -278,7 +278,7 @@ namespace TelleFen
         /// </summary>
         public static void TuneTogglePause()
         {
-            if (!PCAndZune && !ExtenalMusic)
+            if (!PCAndZune && !ExternalMusic)
             {
                 if (MediaPlayer.State == MediaState.Playing) MediaPlayer.Pause();
                 else if (MediaPlayer.State == MediaState.Paused) MediaPlayer.Resume();
@@ -290,7 +290,7 @@ namespace TelleFen
         /// </summary>
         public static void StopTune()
         {
-            if (!PCAndZune && !ExtenalMusic) MediaPlayer.Stop();
+            if (!PCAndZune && !ExternalMusic) MediaPlayer.Stop();
         }
 
         /// <summary>
@@ -313,7 +313,7 @@ namespace TelleFen
         public static void Mute()
         {
             _SoundVolume = 0;
-            if (!PCAndZune && !ExtenalMusic) MediaPlayer.IsMuted = true;
+            if (!PCAndZune && !ExternalMusic) MediaPlayer.IsMuted = true;
         }
 
         /// <summary>
@@ -328,7 +328,7 @@ namespace TelleFen
         {
             _SoundVolume = _BaseSoundVolume;
             _SelectiveMuteOn = false;
-            if (!PCAndZune && !ExtenalMusic) MediaPlayer.IsMuted = false;
+            if (!PCAndZune && !ExternalMusic) MediaPlayer.IsMuted = false;
         }
 
         private static bool _SelectiveMuteOn = false; // Selective mute status
@@ -350,7 +350,7 @@ namespace TelleFen
             else if (ButtonIndex == GameExitButton) _Owner.Exit(); // Exit the game
             else
             {
-                ExtenalMusic = true; // Possession of music playback relinquished
+                ExternalMusic = true; // Possession of music playback relinquished
                 _BaseMusicVolume = 0; // Any track intended to play will not have its volume updated from 0
             }
         }
@@ -361,7 +361,7 @@ namespace TelleFen
         public static void StopExternalMusic()
         {
             MediaPlayer.Stop();
-            ExtenalMusic = false;
+            ExternalMusic = false;
         }
         #endregion
     }

@@ -201,7 +201,7 @@ namespace TelleFen
         {
             CollidableObject collidedWith = null;
 
-            for (int i = 0, loopTo = CheckAgainstList.Length; i < loopTo; i++)
+            for (int i = 0; i < CheckAgainstList.Length; i++)
             {
                 collidedWith = CheckCollision(CheckAgainstList[i]);
                 if (collidedWith != null)
@@ -217,7 +217,7 @@ namespace TelleFen
         {
             CollidableObject collidedWith = null;
 
-            for (int i = 0, loopTo = CheckAgainstList.Length; i < loopTo; i++)
+            for (int i = 0; i < CheckAgainstList.Length; i++)
             {
                 if (CheckCollision(CheckAgainstList[i]) != null)
                 {

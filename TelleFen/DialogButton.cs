@@ -41,7 +41,7 @@ namespace TelleFen
             _TextTint = TextTint;
             _Caption = "";
             _TotalCaptionHeight = 0f;
-            for (int i = 0, loopTo = _Text.Length; i < loopTo; i++)
+            for (int i = 0; i < _Text.Length; i++)
             {
                 _Caption += _Text[i] + " ";
                 _TotalCaptionHeight += Font.MeasureString(_Text[i]).Y * Math.Sign(i);
@@ -79,7 +79,7 @@ namespace TelleFen
             Renderer.Draw(_Source, _RelativePosition + DialogPosition, null, _BGTint * MasterFade * _InternalFade, 0f, Vector2.Zero, 1f, SpriteEffects.None, _Depth);
             Vector2 captionPos = _RelativePosition + DialogPosition + (new Vector2(_Source.Bounds.Width, _Source.Bounds.Height) / 2f);
             captionPos.Y -= _TotalCaptionHeight / 2f;
-            for (int i = 0, loopTo = _Text.Length; i < loopTo; i++)
+            for (int i = 0; i < _Text.Length; i++)
             {
                 Renderer.DrawString(_Font, _Text[i], captionPos, _TextTint * MasterFade * _InternalFade, 0f, _Font.MeasureString(_Text[i]) / 2f, 1f, SpriteEffects.None, _Depth + 0.01f);
                 captionPos.Y += _Font.MeasureString(_Text[i]).Y;

@@ -150,7 +150,7 @@ namespace TelleFen
         {
             int available = -1;
 
-            for (int i = 0, loopTo = ListToCheck.Length; i < loopTo; i++)
+            for (int i = 0; i < ListToCheck.Length; i++)
             {
                 if (!ListToCheck[i].Visible)
                 {
@@ -183,7 +183,7 @@ namespace TelleFen
         /// </summary>
         public static void DrawList(DrawableObject[] ListToDraw, int LayerIndex)
         {
-            for (int i = 0, loopTo = ListToDraw.Length; i < loopTo; i++)
+            for (int i = 0; i < ListToDraw.Length; i++)
                 ListToDraw[i].Draw(LayerIndex);
         }
         /// <summary>

@@ -289,19 +289,17 @@ namespace TelleFen
         {
             List<string> Contents = new List<string>();
 
-            System.IO.Stream StreamReader = TitleContainer.OpenStream(FileNameAndPath);
-            System.IO.StreamReader TextReader = new System.IO.StreamReader(StreamReader);
+            System.IO.Stream TextStream = TitleContainer.OpenStream(FileNameAndPath);
+            System.IO.StreamReader TextReader = new System.IO.StreamReader(TextStream);
             string FileLine = "";
-            int LineCounter = 0;
 
             while ((FileLine = TextReader.ReadLine()).IsNotNull())
             {
                 Contents.Add(FileLine);
-                LineCounter++;
             }
 
             TextReader.Close();
-            StreamReader.Close();
+            TextStream.Close();
             return Contents;
         }
 

@@ -72,7 +72,7 @@ namespace TelleFen
             SpriteRenderer.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend);
 
             SpriteRenderer.Draw(_CaptionSource,new Rectangle((Constants.ScreenWidth-_CaptionSource.Width)/2,160,
-                _CaptionSource.Width,_CaptionSource.Height),new Nullable<Rectangle>(_CaptionSource.Bounds),
+                _CaptionSource.Width,_CaptionSource.Height),_CaptionSource.Bounds,
                 new Color(255,255,255),0,Vector2.Zero,SpriteEffects.None,0f);
 
             SpriteRenderer.Draw(_IconSource,new Vector2(Constants.ScreenWidth/2.0f,350),null,

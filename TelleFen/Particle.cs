@@ -50,7 +50,7 @@ namespace TelleFen
                 _Alpha = MathHelper.Clamp(_Alpha + _AlphaStep, 0f, 255f);
                 Fade.A = (byte)_Alpha;
 
-                if ((_RemainingLifespan-=1) < 1)
+                if (--_RemainingLifespan < 1)
                 {
                     Reset();
                 }

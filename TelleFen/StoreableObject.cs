@@ -95,7 +95,7 @@ namespace TelleFen
 
         public static void DisposeOfList(StoreableObject[] ListToDispose)
         {
-            for (int i = 0, loopTo = ListToDispose.Length; i < loopTo; i++)
+            for (int i = 0; i < ListToDispose.Length; i++)
                 ListToDispose[i].Dispose();
         }
 

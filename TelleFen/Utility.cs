@@ -34,7 +34,7 @@ namespace TelleFen
         // Finds the angle at the source Location to face the destination Target which is the target Location
         public static float PointToPointAngle(Vector2 Location, Vector2 Target)
         {
-            float Angle = MathHelper.Pi+(float)Math.Sign(Target.Y-Location.Y)*MathHelper.PiOver2; // if x is the same.
+            float Angle = MathHelper.Pi+Math.Sign(Target.Y-Location.Y)*MathHelper.PiOver2; // if x is the same.
 
             if(Location.X > Target.X)
             {
