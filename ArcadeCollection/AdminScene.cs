@@ -113,8 +113,8 @@ namespace Tellenex.ArcadeCollection
 			
 			 base.SpriteRenderer.Draw(_LogoSource,
 			 	new Vector2(
-			 		(float)(Constants.ScreenWidth - _LogoSource.Width),
-			 		(float)(Constants.ScreenHeight - _LogoSource.Height)) / 2f,
+			 		Constants.ScreenWidth - _LogoSource.Width,
+			 		Constants.ScreenHeight - _LogoSource.Height) / 2f,
 			 	Color.LightGray);
 			 base.SpriteRenderer.End();
 

@@ -280,21 +280,21 @@ namespace Tellenex.ArcadeCollection
       if(ScoreToCheck <= 0)
         return -1;
 
-      int l_rank = -1;
+      int rank = -1;
 
       for (int i = 0; i < _Entries.Count; i++) // larger scores first
       {
         if (ScoreToCheck >= _Entries[i].Score)
         {
-          l_rank = i;
+          rank = i;
           break;
         }
       }
 
-      if (l_rank < 0 && _Entries.Count < _TotalEntryCount)
-        l_rank = _Entries.Count;
+      if (rank < 0 && _Entries.Count < _TotalEntryCount)
+        rank = _Entries.Count;
 
-      return l_rank;
+      return rank;
     }
 
     /// <summary>

@@ -35,7 +35,7 @@ namespace Tellenex.ArcadeCollection
 				"SYS_Caption",
 				Font,
 				Caption,
-				new Vector2((float)Constants.ScreenWidth / 2.0f, OptionsDialogBase.CaptionYPos),
+				new Vector2(Constants.ScreenWidth / 2.0f, OptionsDialogBase.CaptionYPos),
 				Color.White,
 				1.0f,
 				0.5f,
@@ -46,9 +46,7 @@ namespace Tellenex.ArcadeCollection
 				"SYS_TellenexLink",
 				Font,
 				"www.arcadegames.example/arcadecollection",
-				new
-
-				Vector2((float)Constants.ScreenWidth / 2.0f, Constants.ScreenHeight - OptionsDialogBase.CaptionYPos),
+				new Vector2(Constants.ScreenWidth / 2.0f, Constants.ScreenHeight - OptionsDialogBase.CaptionYPos),
 				Color.White,
 				0.9f,
 				0.5f,

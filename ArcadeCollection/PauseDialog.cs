@@ -28,7 +28,7 @@ namespace Tellenex.ArcadeCollection
 			// Now put in the pause caption
 			AddCaption(
 				"PauseCaption", Font, "Paused",
-				new Vector2((float)Constants.ScreenWidth / 2.0f, (float)Constants.ScreenHeight / 3.0f),
+				new Vector2(Constants.ScreenWidth / 2.0f, Constants.ScreenHeight / 3.0f),
 				Color.White, 1.0f, 0.5f, DialogText.Alignment.Center, true);
 
 			// Now add the two buttons
@@ -40,7 +40,7 @@ namespace Tellenex.ArcadeCollection
 				Font,
 				"Continue",
 				Color.Black,
-				new Vector2(PauseDialog.HorizontalMargin, (float)PauseDialog.VerticalPosition * Constants.ScreenHeight),
+				new Vector2(PauseDialog.HorizontalMargin, PauseDialog.VerticalPosition * Constants.ScreenHeight),
 				0.5f,
 				true);
 
@@ -54,7 +54,7 @@ namespace Tellenex.ArcadeCollection
 				Color.Black,
 				new Vector2(
 					Constants.ScreenWidth - (ButtonSource.Width + PauseDialog.HorizontalMargin),
-					(float)PauseDialog.VerticalPosition * Constants.ScreenHeight),
+					PauseDialog.VerticalPosition * Constants.ScreenHeight),
 				0.5f,
 				true);
 		}

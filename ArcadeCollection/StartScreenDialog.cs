@@ -71,9 +71,9 @@ namespace Tellenex.ArcadeCollection
 		/// If we didn't have to display a strip, we can use this as a small
 		/// left hand margin for the Tellenex Cabinet logo.
 		/// </summary>
-		private float _CabinateLeftX;
+		private float _CabinetLeftX;
 
-        private int CreditGetTimeoutInUpdates = 100;
+        private const int CreditGetTimeoutInUpdates = 100;
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="StartScreenDialog"/> class, calculating
@@ -100,8 +100,8 @@ namespace Tellenex.ArcadeCollection
 					(int)Location.Y - StartScreenDialog.StripHeight,
 					StartScreenDialog.StripWidth,
 					StartScreenDialog.StripHeight);
-				_ButtonTopY = (float)_CreditStripLocation.Y;
-				_CabinateLeftX = (ButtonCaptions.Split(',').Length * ButtonWidth) + StartScreenDialog.StripMargin;
+				_ButtonTopY = _CreditStripLocation.Y;
+				_CabinetLeftX = (ButtonCaptions.Split(',').Length * ButtonWidth) + StartScreenDialog.StripMargin;
 				_Margin = StartScreenDialog.StripMargin;
 			}
 			else
@@ -111,8 +111,8 @@ namespace Tellenex.ArcadeCollection
 					(int)Location.Y - StartScreenDialog.StackHeight,
 					StartScreenDialog.StackWidth,
 					StartScreenDialog.StackHeight);
-				_ButtonTopY = (float)_CreditStripLocation.Y + (float)_CreditStripLocation.Height - ButtonHeight;
-				_CabinateLeftX = StartScreenDialog.StackMargin;
+				_ButtonTopY = _CreditStripLocation.Y + _CreditStripLocation.Height - ButtonHeight;
+				_CabinetLeftX = StartScreenDialog.StackMargin;
 				_Margin = StartScreenDialog.StackMargin;
 			}
 
@@ -139,7 +139,7 @@ namespace Tellenex.ArcadeCollection
 					captions[i].Split('|'),
 					Color.Black,
 					new Vector2(
-						(float)_CreditStripLocation.X + ((float)StartScreenDialog.ButtonWidth * i),
+						_CreditStripLocation.X + (StartScreenDialog.ButtonWidth * i),
 						_ButtonTopY),
 					0.5f,
 					false);
@@ -148,7 +148,7 @@ namespace Tellenex.ArcadeCollection
 			AddImage(
 				"StripTop",
 				BackgroundSource,
-				new Vector2((float)_CreditStripLocation.X, (float)_CreditStripLocation.Y),
+				new Vector2(_CreditStripLocation.X, _CreditStripLocation.Y),
 				Color.White,
 				0.4f,
 				BackgroundSource.Bounds,
@@ -158,7 +158,7 @@ namespace Tellenex.ArcadeCollection
 			AddImage(
 				"SmallLogo",
 				LogoSource,
-				new Vector2((float)_CreditStripLocation.X + _CabinateLeftX, (float)_CreditStripLocation.Y),
+				new Vector2(_CreditStripLocation.X + _CabinetLeftX, _CreditStripLocation.Y),
 				Color.White,
 				0.5f,
 				LogoSource.Bounds,
@@ -170,8 +170,8 @@ namespace Tellenex.ArcadeCollection
 				Font,
 				"ElvaZa Collection",
 				new Vector2(
-					(float)_CreditStripLocation.X + _CreditStripLocation.Width - _Margin,
-					(float)_CreditStripLocation.Y + StartScreenDialog.StackMargin),
+					_CreditStripLocation.X + _CreditStripLocation.Width - _Margin,
+					_CreditStripLocation.Y + StartScreenDialog.StackMargin),
 				Color.White,
 				1.0f,
 				0.6f,
@@ -183,8 +183,8 @@ namespace Tellenex.ArcadeCollection
 				Font,
 				"",
 				new Vector2(
-					(float)_CreditStripLocation.X + _CreditStripLocation.Width - _Margin,
-					(float)_CreditStripLocation.Y + StartScreenDialog.ButtonHeight / 2),
+					_CreditStripLocation.X + _CreditStripLocation.Width - _Margin,
+					_CreditStripLocation.Y + StartScreenDialog.ButtonHeight / 2),
 				Color.White,
 				1.0f,
 				0.6f,
@@ -196,8 +196,8 @@ namespace Tellenex.ArcadeCollection
 				Font,
 				"",
 				new Vector2(
-					(float)_CreditStripLocation.X + _CreditStripLocation.Width - _Margin,
-					(float)_CreditStripLocation.Y + StartScreenDialog.ButtonHeight / 2 + 20),
+					_CreditStripLocation.X + _CreditStripLocation.Width - _Margin,
+					_CreditStripLocation.Y + StartScreenDialog.ButtonHeight / 2 + 20),
 				Color.White,
 				1.0f,
 				0.6f,
