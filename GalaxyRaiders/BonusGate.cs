@@ -89,7 +89,7 @@ namespace GalaxyRaiders
 
                 // Fade out into the fog - really should be in a calling function to keep this a nice, encapsulated module
                 // It is on its way out the bottom of the screen...
-                if (Position.Y > 600 && !Passed && _LeftSideMarker.FrameNo != 2)
+                if (Position.Y > Player.BaseY && !Passed && _LeftSideMarker.FrameNo != 2)
                 {
                     // Failed to score this one - couple the sound, animation and colour scheme
                     // set "fail" frames and bleed out to red
@@ -171,8 +171,8 @@ namespace GalaxyRaiders
 
             // First, set position and velocity for the left-side gate post, and mark active
             // overwriting the sprite texture and frame number
-            _LeftSideMarker.SetTexture("GatePost", TextureHandler.Textures["GatePost"].Bounds.Height, TextureHandler.Textures["GatePost"].Bounds.Height, 2);
-            _LeftSideMarker.Depth = SpeedModifier;
+            _LeftSideMarker.SetTexture("GatePost", TextureHandler.Textures["GatePost"].Bounds.Height, TextureHandler.Textures["GatePost"].Bounds.Height, PostRenderLayer);
+            _LeftSideMarker.Depth = 0.3f;
             _LeftSideMarker.FrameNo = 1;
             _LeftSideMarker.SetCollisionRadius(_LeftSideMarker.FrameSize.X / 2);
             _LeftSideMarker.Position.X = Utility.GetNextRandom(Constants.ScreenWidth - (Margin * 2 + Width + _LeftSideMarker.FrameSize.X)) + Margin;
@@ -182,7 +182,7 @@ namespace GalaxyRaiders
             _LeftSideMarker.Visible = true;
 
             // Set for right-side (limited place to put this, sorryu!)
-            _RightSideMarker.SetTexture("GatePost", TextureHandler.Textures["GatePost"].Bounds.Height, TextureHandler.Textures["GatePost"].Bounds.Height, 2);
+            _RightSideMarker.SetTexture("GatePost", TextureHandler.Textures["GatePost"].Bounds.Height, TextureHandler.Textures["GatePost"].Bounds.Height, PostRenderLayer);
             _RightSideMarker.Depth = 0.5f;
             _RightSideMarker.FrameNo = 1;
             _RightSideMarker.SetCollisionRadius(_LeftSideMarker.FrameSize.X / 2);
@@ -206,7 +206,7 @@ namespace GalaxyRaiders
                 }
             }
 
-            if (OneUp.Active && !Passed && Position.Y < 600 && _FlyThroughArea.Contains((int)OneUp.Position.X, (int)OneUp.Position.Y))
+            if (OneUp.Active && !Passed && Position.Y < Player.BaseY && _FlyThroughArea.Contains((int)OneUp.Position.X, (int)OneUp.Position.Y))
             {
                 Passed = true;
                 _LeftSideMarker.FrameNo = 3;

@@ -130,7 +130,7 @@ namespace GalaxyRaiders
                     if ((--_RemainingHits) > 0)
                     {
                         // Update the shield's appearance to show that it's been hit.
-                        Fade.A = (byte)(255 * ((float)_RemainingHits / (float)_TotalHits));
+                        Fade.A = (byte)(255 * ((float)_RemainingHits / _TotalHits));
                         Fade.G = Fade.A;
                         Fade.B = Fade.A;
 
@@ -311,7 +311,7 @@ namespace GalaxyRaiders
 
             string TextureName = "Swarmer" + SwarmerType;
 
-            SetTexture(TextureName, 32, TextureHandler.Textures[TextureName].Bounds.Height, RenderLayer);
+            SetTexture(TextureName, Swarmer.SingleFrameWidth, TextureHandler.Textures[TextureName].Bounds.Height, RenderLayer);
             Depth = .5f;
             FrameNo = 0;
             Scale = Scaling;
@@ -340,7 +340,7 @@ namespace GalaxyRaiders
         public override void HandleImpact(CollidableObject ImpactedObject)
         {
             // Start the death sequence unless it is already running.
-            if ((_UpdatesUntilDead < 1))
+            if (_UpdatesUntilDead < 1)
             {
                 _UpdatesUntilDead = DeathSequenceUpdateCount;
                 Velocity = Vector2.Zero;
@@ -361,7 +361,7 @@ namespace GalaxyRaiders
             SwarmerType = LevelIndex / 4 % 7 + 1;
             string TextureName = "Swarmer" + SwarmerType;
 
-            SetTexture(TextureName, 32, TextureHandler.Textures[TextureName].Bounds.Height, RenderLayer);
+            SetTexture(TextureName, Swarmer.SingleFrameWidth, TextureHandler.Textures[TextureName].Bounds.Height, RenderLayer);
             Depth = .5f;
             FrameNo = 0;
             Scale = Scaling;

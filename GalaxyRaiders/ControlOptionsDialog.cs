@@ -81,7 +81,7 @@ namespace GalaxyRaiders
 			AddButton("TiltMoreButton", HandleButtonTouch, ButtonSource, Color.White, Font, "More", Color.Black, new Vector2(Constants.ScreenWidth - 145f, 690f), 0.5f, false);
 			_TiltSettingsGroup.Add(Buttons["TiltMoreButton"]);
 
-			for (int i = 0; i <= 8f; i++)
+			for (int i = 0; i <= 8; i++)
 			{
 				AddImage("TiltMeter" + i, TextureHandler.WhitePixel, new Vector2(156 + (i * 13), 720), Color.White, 0.5f, TextureHandler.WhitePixel.Bounds, new Point(11, 30), false);
 				_TiltSettingsGroup.Add(Images["TiltMeter" + i]);
@@ -146,9 +146,9 @@ namespace GalaxyRaiders
 					for (int i = 0; i < _TiltSettingsGroup.Count; i++)
 						_TiltSettingsGroup[i].Fade = 1f;
 
-					for (int i = 0; i <= 8f; i++)
+					for (int i = 0; i <= 8; i++)
 					{
-						if (((i * 5) + ControlOptionsDialog.MinimumTiltSensitivity) > Config.AccelerometerSensitivity)
+						if (((i * Controller.TiltSensitivityStep) + ControlOptionsDialog.MinimumTiltSensitivity) > Config.AccelerometerSensitivity)
 							Images["TiltMeter" + i].Fade = 0.5f;
 					}
 					break;
@@ -244,9 +244,9 @@ namespace GalaxyRaiders
 
 		private void UpdateSensitivityMeter()
 		{
-			for (int i = 0; i <= 8f; i++)
+			for (int i = 0; i <= 8; i++)
 			{
-				if (((i * 5) + ControlOptionsDialog.MinimumTiltSensitivity) > Config.AccelerometerSensitivity)
+				if (((i * Controller.TiltSensitivityStep) + ControlOptionsDialog.MinimumTiltSensitivity) > Config.AccelerometerSensitivity)
 					Images["TiltMeter" + i].Dim(0.1f);
 				else
 					Images["TiltMeter" + i].Show(0.1f);
@@ -256,7 +256,7 @@ namespace GalaxyRaiders
 		private void SetSensitivity(int Delta)
 		{
 			float previousMod = Config.AccelerometerSensitivity;
-			Config.AccelerometerSensitivity = MathHelper.Clamp(Config.AccelerometerSensitivity + (Delta * 5), MinimumTiltSensitivity, MaximumTiltSensitivity);
+			Config.AccelerometerSensitivity = MathHelper.Clamp(Config.AccelerometerSensitivity + (Delta * Controller.TiltSensitivityStep), MinimumTiltSensitivity, MaximumTiltSensitivity);
 			Config.AccelerometerZeroPoint = (Config.AccelerometerZeroPoint / previousMod) * Config.AccelerometerSensitivity;
 
 			UpdateSensitivityMeter();

@@ -154,15 +154,15 @@ namespace GalaxyRaiders
             switch (_Owner.Config.ControlMethod)
             {
                 case Method.RightHandVirtualStick:
-                    _MoveZone = new Rectangle(2, (int)(Constants.ScreenHeight - TextureHandler.Textures["MoveBorder"].Bounds.Height + ButtonInset) - BottomMargin, (int)((float)TextureHandler.Textures["MoveBorder"].Bounds.Width - (ButtonInset * 2)), (int)((float)TextureHandler.Textures["MoveBorder"].Bounds.Height - (ButtonInset * 2)));
-                    _ShootZone = new Rectangle((int)(Constants.ScreenWidth - TextureHandler.Textures["ShootBorder"].Bounds.Width + ButtonInset), (int)(Constants.ScreenHeight - TextureHandler.Textures["ShootBorder"].Bounds.Height + ButtonInset) - BottomMargin, (int)((float)TextureHandler.Textures["ShootBorder"].Bounds.Width - (ButtonInset * 2)), (int)((float)TextureHandler.Textures["ShootBorder"].Bounds.Height - (ButtonInset * 2)));
+                    _MoveZone = new Rectangle(2, (int)(Constants.ScreenHeight - TextureHandler.Textures["MoveBorder"].Bounds.Height + ButtonInset) - BottomMargin, (int)(TextureHandler.Textures["MoveBorder"].Bounds.Width - (ButtonInset * 2)), (int)(TextureHandler.Textures["MoveBorder"].Bounds.Height - (ButtonInset * 2)));
+                    _ShootZone = new Rectangle((int)(Constants.ScreenWidth - TextureHandler.Textures["ShootBorder"].Bounds.Width + ButtonInset), (int)(Constants.ScreenHeight - TextureHandler.Textures["ShootBorder"].Bounds.Height + ButtonInset) - BottomMargin, (int)(TextureHandler.Textures["ShootBorder"].Bounds.Width - (ButtonInset * 2)), (int)(TextureHandler.Textures["ShootBorder"].Bounds.Height - (ButtonInset * 2)));
                 break;
                 case Method.LeftHandVirtualStick:
-                    _MoveZone = new Rectangle((int)(Constants.ScreenWidth - (TextureHandler.Textures["MoveBorder"].Bounds.Width + ButtonInset)), (int)(Constants.ScreenHeight - TextureHandler.Textures["MoveBorder"].Bounds.Height + ButtonInset) - BottomMargin, (int)((float)TextureHandler.Textures["MoveBorder"].Bounds.Width - (ButtonInset * 2)), (int)(TextureHandler.Textures["MoveBorder"].Bounds.Height - (ButtonInset * 2)));
-                    _ShootZone = new Rectangle(2, (int)(Constants.ScreenHeight - TextureHandler.Textures["ShootBorder"].Bounds.Height + ButtonInset) - BottomMargin, (int)((float)TextureHandler.Textures["ShootBorder"].Bounds.Width - (ButtonInset * 2)), (int)((float)TextureHandler.Textures["ShootBorder"].Bounds.Height - (ButtonInset * 2)));
+                    _MoveZone = new Rectangle((int)(Constants.ScreenWidth - (TextureHandler.Textures["MoveBorder"].Bounds.Width + ButtonInset)), (int)(Constants.ScreenHeight - TextureHandler.Textures["MoveBorder"].Bounds.Height + ButtonInset) - BottomMargin, (int)(TextureHandler.Textures["MoveBorder"].Bounds.Width - (ButtonInset * 2)), (int)(TextureHandler.Textures["MoveBorder"].Bounds.Height - (ButtonInset * 2)));
+                    _ShootZone = new Rectangle(2, (int)(Constants.ScreenHeight - TextureHandler.Textures["ShootBorder"].Bounds.Height + ButtonInset) - BottomMargin, (int)(TextureHandler.Textures["ShootBorder"].Bounds.Width - (ButtonInset * 2)), (int)(TextureHandler.Textures["ShootBorder"].Bounds.Height - (ButtonInset * 2)));
                 break;
                 case Method.Accelerometer:
-                    _MoveZone = new Rectangle(2, (int)(Constants.ScreenHeight - TextureHandler.Textures["MoveBorder"].Bounds.Height + ButtonInset) - BottomMargin, (int)((float)TextureHandler.Textures["MoveBorder"].Bounds.Width - (ButtonInset * 2)), (int)((float)TextureHandler.Textures["MoveBorder"].Bounds.Height - (ButtonInset * 2)));
+                    _MoveZone = new Rectangle(2, (int)(Constants.ScreenHeight - TextureHandler.Textures["MoveBorder"].Bounds.Height + ButtonInset) - BottomMargin, (int)(TextureHandler.Textures["MoveBorder"].Bounds.Width - (ButtonInset * 2)), (int)(TextureHandler.Textures["MoveBorder"].Bounds.Height - (ButtonInset * 2)));
                     _ShootZone = new Rectangle(0, 0, Constants.ScreenWidth, Constants.ScreenHeight);
                 break;
             }

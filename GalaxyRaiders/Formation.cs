@@ -202,12 +202,12 @@ namespace GalaxyRaiders
 
         public void Update()
         {
-            _UpdatesToStart = Math.Max(0, _UpdatesToStart = _UpdatesToStart - 1);
+            _UpdatesToStart = Math.Max(0, _UpdatesToStart - 1);
 
             if (_UpdatesToStart < 1 && _CurrentWaypointIndex > -1 && _AttachedSwarmers.Count > 0)
             {
                 // Determine distance to target waypoint at the start of the update
-                Vector2 target = new Vector2(_AttachedSwarmers[0].SwarmCellPosition.X, _AttachedSwarmers[0].SwarmCellPosition.Y);
+                Vector2 target = _AttachedSwarmers[0].SwarmCellPosition;
                 if (_CurrentWaypointIndex < _Waypoints.Count)
                 {
                     target = _Waypoints[_CurrentWaypointIndex];
@@ -254,7 +254,7 @@ namespace GalaxyRaiders
                         else
                         {
                             // Determine distance to next waypoint at start of next progression
-                            target = new Vector2(_AttachedSwarmers[0].SwarmCellPosition.X, _AttachedSwarmers[0].SwarmCellPosition.Y);
+                            target = _AttachedSwarmers[0].SwarmCellPosition;
                             if (_CurrentWaypointIndex < _Waypoints.Count)
                             {
                                 target = _Waypoints[_CurrentWaypointIndex];

@@ -135,21 +135,21 @@ namespace GalaxyRaiders
         /// </summary>
         public bool ReadyForPowerUp
         {
-            get { return AccumulatedBonus > (1500 + (250 * Level)) && LevelStyle == LevelType.Normal && !_BetweenPhases; }
+            get { return AccumulatedBonus > (BonusShip.ScoreBase + (BonusShip.ScoreMod * Level)) && LevelStyle == LevelType.Normal && !_BetweenPhases; }
         }
         /// <summary>
         /// Rate at which the swarmer will attack the player in formation, subject to a level limit
         /// </summary>
         public float SwarmerFormationAttackVelocity
         {
-            get { return Math.Min(5.5f + ((float)Level * 0.15f), 10f); }
+            get { return Math.Min(Swarmer.SpeedBase + (Level * Swarmer.SpeedMod), Swarmer.SpeedMax); }
         }
         /// <summary>
         /// Indicates that the attacking is happening free-form, which is faster than formation
         /// </summary>
         public float SwarmerWaveAttackVelocity
         {
-            get { return Math.Min(5.5f + ((float)Level * 0.15f), 10f) * Wave.SwarmerSpeedModifier; }
+            get { return Math.Min(Swarmer.SpeedBase + (Level * Swarmer.SpeedMod), Swarmer.SpeedMax) * Wave.SwarmerSpeedModifier; }
         }
         /// <summary>
         /// For forming the swarm, this is the number of cells in each row
@@ -170,35 +170,35 @@ namespace GalaxyRaiders
         /// </summary>
         public int WaveSwarmerCount
         {
-            get { return Math.Min(8, 5 + (Level / 5)); }
+            get { return Math.Min(Wave.SwarmerCountMax, Wave.SwarmerCountBase + (Level / 5)); }
         }
          /// <summary>
         /// The speed of the anti-level-completion gate, based on level
         /// </summary>
         public float BonusGateSpeed
         {
-            get { return 8f + ((float)Level * 0.3f); }
+            get { return BonusGate.SpeedBase + (Level * BonusGate.SpeedModifier); }
         }
         /// <summary>
         /// The width of the anti-level-completion gate, based on level
         /// </summary>
         public float BonusGateWidth
         {
-            get { return Math.Max(40, 80 - ((float)Level * 0.4f)); }
+            get { return Math.Max(BonusGate.MinimumWidth, BonusGate.MaximumWidth - (Level * BonusGate.WidthModifier)); }
         }
         /// <summary>
         /// The speed of the player ship in a chase level, based on level
         /// </summary>
         public float BonusShipSpeed
         {
-            get { return Math.Min(3f + (0.1f * Level), 6f); }
+            get { return Math.Min(BonusShip.SpeedBase + (BonusShip.SpeedMod * Level), BonusShip.SpeedMax); }
         }
         /// <summary>
         /// The speed of the time freeze pod
         /// </summary>
         public float BonusPodSpeed
         {
-            get { return Math.Min(8f + (0.2f * Level), 12f); }
+            get { return Math.Min(BonusPod.SpeedBase + (BonusPod.SpeedMod * Level), BonusPod.SpeedMax); }
         }
         public bool TimeFrozen
         {
@@ -273,7 +273,7 @@ namespace GalaxyRaiders
                         if (Utility.GetNextRandom(--_SwarmCurrentShotChance) < 1)
                         {
                             SwarmerShooting = true;
-                            _SwarmCurrentShotChance = (int)((float)_SwarmBaseShotChance / _ShootChanceModifier);
+                            _SwarmCurrentShotChance = (int)(_SwarmBaseShotChance / _ShootChanceModifier);
                         }
                     }
                     if (LevelStyle == LevelType.Normal)
@@ -286,7 +286,7 @@ namespace GalaxyRaiders
                     }
                     else if (LevelStyle == LevelType.Chase)
                     {
-                        if (_StageDurationInUpdates + TimeFreezeDuration < ChaseStageDurationBase + Level) // no more wave attacks in the last seconds
+                        if (_StageDurationInUpdates + Wave.LastLaunchUpdate < ChaseStageDurationBase + Level) // no more wave attacks in the last seconds
                         {
                             if (_StageDurationInUpdates % MinUpdatesBetweenWaves < 1)
                                 _WaveCurrentChance--;
@@ -298,7 +298,7 @@ namespace GalaxyRaiders
                                 }
                         }
 
-                        if(_StageDurationInUpdates + 110 < ChaseStageDurationBase + Level && _StageDurationInUpdates % 45 < 1)
+                        if(_StageDurationInUpdates + BonusGate.LastLaunchUpdate < ChaseStageDurationBase + Level && _StageDurationInUpdates % BonusGate.FrequencyModulator < 1)
                             StartGate = true;
                     }
                     _StageDurationInUpdates++;
@@ -394,7 +394,7 @@ namespace GalaxyRaiders
         /// </summary>
         public void CreateSwarmParameters()
         {
-            bool EnemyTypesOn = false;
+            bool TypeZeroRowFound = false;
             _SwarmRowCellCounts.Clear();
             _SwarmRowEnemyTypes.Clear();
             _SwarmRowCellCounts.Add(SwarmBaseRows + (Level * (SwarmsInLevel + 1)) % 4);
@@ -407,9 +407,9 @@ namespace GalaxyRaiders
             for (int i = 1; i < _SwarmRowCellCounts.Count; i++)
             {
                 _SwarmRowEnemyTypes.Add(Math.Abs(_SwarmRowEnemyTypes[i - 1] - (Level * i) + SwarmsInLevel) % 8);
-                EnemyTypesOn |= _SwarmRowEnemyTypes[i] < 1;
+                TypeZeroRowFound |= _SwarmRowEnemyTypes[i] < 1;
             }
-            if (!EnemyTypesOn)
+            if (!TypeZeroRowFound)
                 _SwarmRowEnemyTypes[Math.Abs((_SwarmRowEnemyTypes[0] - (Level * SwarmsInLevel)) % (_SwarmRowCellCounts.Count - 1)) + 1] = 0;
         }
 
@@ -430,8 +430,8 @@ namespace GalaxyRaiders
         /// </summary>
         public void ResetPowerUpState()
         {
-            while (AccumulatedBonus > 1500 + (250 * Level))
-                AccumulatedBonus -= 1500 + (250 * Level);
+            while (AccumulatedBonus > BonusShip.ScoreBase + (BonusShip.ScoreMod * Level))
+                AccumulatedBonus -= BonusShip.ScoreBase + (BonusShip.ScoreMod * Level);
         }
         
         public void FreezeTime()

@@ -56,9 +56,9 @@ namespace GalaxyRaiders
             _Controller = new Controller(this);
             _Swarm = new SwarmController(this);
             _StatusPanel = new StatusPanel(this);
-            _Bullets = new Bullet[30];
+            _Bullets = new Bullet[Bullet.MaximumOnScreen];
             
-            for (int i = 0; i < 30; i++)
+            for (int i = 0; i < Bullet.MaximumOnScreen; i++)
                 _Bullets[i] = new Bullet(this, i);
 
             _BonusMarkers = new List<BonusMarker>();
@@ -79,7 +79,7 @@ namespace GalaxyRaiders
             _Controller.Initialize();
             _Player.Initialize();
             _StatusPanel.Initialize();
-            for (int i = 0; i < 30; i++)
+            for (int i = 0; i < Bullet.MaximumOnScreen; i++)
                 _Bullets[i].Initialize();
             _BonusShip.Initialize();
             _BonusPod.Initialize();
@@ -130,7 +130,7 @@ namespace GalaxyRaiders
                 UpdatePlayerEngineTrail();
 
                 CheckAndHandlePlayerCollisions();
-                for (int i = 0; i < 30; i++)
+                for (int i = 0; i < Bullet.MaximumOnScreen; i++)
                 {
                     if(CurrentGame.TimeFrozen==false || _Bullets[i].FiredBy==Bullet.Shooter.Player)
                         _Bullets[i].Update();
@@ -366,12 +366,12 @@ namespace GalaxyRaiders
             {
                 int playerCount = 0;
                 int index = DrawableObject.GetFirstAvailable(_Bullets);
-                for (int i = 0; i < 30; i++)
+                for (int i = 0; i < Bullet.MaximumOnScreen; i++)
                     if (_Bullets[i].FiredBy == Bullet.Shooter.Player)
                         playerCount++;
                 if (index > -1 && playerCount < _Player.BulletsAvailable)
                 {
-                    _Bullets[index].Activate(_Player.Position + _Player.GunPosition, new Vector2(0, -12), Bullet.Shooter.Player);
+                    _Bullets[index].Activate(_Player.Position + _Player.GunPosition, new Vector2(0, -Bullet.Speed), Bullet.Shooter.Player);
                     AudioHandler.PlaySound("PlayerShoot");
                 }
             }
@@ -384,7 +384,7 @@ namespace GalaxyRaiders
                 if (bulletIndex > -1 && swarmerIndex > -1)
                 {
                     _Bullets[bulletIndex].Activate(_Swarmers[swarmerIndex].Position + _Swarmers[swarmerIndex].GunPosition,
-                        new Vector2(0, 12), Bullet.Shooter.Enemy);
+                        new Vector2(0, Bullet.Speed), Bullet.Shooter.Enemy);
                     AudioHandler.PlaySound("SwarmerShoot");
                 }
             }
@@ -453,7 +453,7 @@ namespace GalaxyRaiders
                 {
                     int index = DrawableObject.GetRandomAvailable(_Swarmers.ToArray());
                     if (index > -1 && (_Swarmers[index].CanLeadFormation || _Swarm.NoLeadersLeft(_Swarmers)) && _Swarmers[index].AttachedToSwarm &&
-                            Formation.RunningFormationCount(_Formations) < 4)
+                            Formation.RunningFormationCount(_Formations) < Formation.MaximumRunningInGame)
                     {
                         int formIndex = Formation.GetFirstAvailable(_Formations);
                         if (formIndex < 0)
@@ -461,7 +461,7 @@ namespace GalaxyRaiders
                             formIndex = _Formations.Count;
                             _Formations.Add(new Formation(this, "Form" + formIndex.ToString()));
                         }
-                        StartFormation(index, formIndex, 2, false);
+                        StartFormation(index, formIndex, Formation.MaximumSupportUnits, false);
                         AudioHandler.PlaySound("FormationStart");
                     }
                 }
@@ -500,14 +500,14 @@ namespace GalaxyRaiders
                 _Formations.Add(new Formation(this, "Form" + FormationIndex.ToString()));
             }
             if(IsEntryFormation)
-                _Formations[FormationIndex].SetForLevelEntry(FormationIndex * 2);
+                _Formations[FormationIndex].SetForLevelEntry(FormationIndex * Formation.DelayBetweenEntryFormations);
             else
-                _Formations[FormationIndex].CreatePath(500, 350, 300);
+                _Formations[FormationIndex].CreatePath(Formation.AttackPathDistance, AttackPath.AttackZoneTopY, AttackPath.AttackZoneHeight);
             this.AttachSwarmerToAttackPath(_Formations[FormationIndex], _Swarmers[LeadSwarmerIndex], 
                 IsEntryFormation);
             if (WingManCount > 0)
             {
-                for (int i = 0; i < 2; i++)
+                for (int i = 0; i < WingManCount; i++)
                 {
                     Swarmer wingman = _Swarm.GetWingman(_Swarmers, LeadSwarmerIndex);
                     if (wingman != null)
@@ -525,7 +525,7 @@ namespace GalaxyRaiders
         /// <param name="SwarmerCount"></param>
         private void StartWave(int SwarmerType, int NextWaveIndex, int SwarmerCount)
         {
-            _Waves[NextWaveIndex].CreatePath(500, 100, 400);
+            _Waves[NextWaveIndex].CreatePath(Wave.AttackPathDistance, 100, 400);
             for (int j = 0; j < SwarmerCount; j++)
             {
                 Swarmer newSwarmer;
@@ -561,7 +561,7 @@ namespace GalaxyRaiders
         /// </summary>
         public void HandlePlayerDeath()
         {
-            _Particles.InitiateFireball("FX_Fireball", 3, _Player.Position, 40, 8, 20);
+            _Particles.InitiateFireball("FX_Fireball", 3, _Player.Position, Player.DeathParticles, Player.DeathParticleMinLife, Player.DeathParticleMaxLife);
             _Particles.DeactivateEmitter(_PlayerEngineSystemIndex);
             _PlayerEngineSystemIndex = -1;
             CurrentGame.Lives--;
@@ -592,11 +592,11 @@ namespace GalaxyRaiders
                 else
                     CurrentGame.Score += ToKill.BaseScoreForKill;
             }
-            _Particles.InitiateFireball("FX_Fireball", 3, ToKill.Position, 25, 4, 10);
+            _Particles.InitiateFireball("FX_Fireball", 3, ToKill.Position, Swarmer.DeathParticles, Swarmer.DeathParticleMinLife, Swarmer.DeathParticleMaxLife);
 
             // Boss encounter hack to regenerate a swarmer that died
             if(this.CurrentGame.LevelStyle==GameData.LevelType.Boss && this.CurrentGame.BossKilled==false)
-                ToKill.SetToRegenerate(300);
+                ToKill.SetToRegenerate(BossController.SwarmerRegenerationUpdates);
 
             // Make sure we still have enemies in game
             if (this.CurrentGame.LevelStyle == GameData.LevelType.Normal && this._Swarm.Cleared(_Swarmers) && this.CurrentGame.Lives > -1)
@@ -639,7 +639,7 @@ namespace GalaxyRaiders
                         break;
                     case BonusPod.PowerType.FreezeTime:
                         AudioHandler.PlaySound("Timer");
-                        _StatusPanel.SetPromptDisplayed("Time Freeze!", 150);
+                        _StatusPanel.SetPromptDisplayed("Time Freeze!", GameData.TimeFreezeDuration);
                         CurrentGame.FreezeTime();
                         break;
                 }
@@ -652,16 +652,16 @@ namespace GalaxyRaiders
         public void HandleBossDeath()
         {
             this.CurrentGame.BossKilled = true;
-            this.CurrentGame.Score += 2000 + ((CurrentGame.Level + 1) * 125);
+            this.CurrentGame.Score += BossController.BaseScore + ((CurrentGame.Level + 1) * BossController.ScoreMultiplier);
 
             for (int i = 0; i < _Swarmers.Count; i++)
                 _Swarmers[i].ExitBossStage(_Boss.Position.X);
             for (int i = 0; i < _Formations.Count; i++)
                 _Formations[i].Reset();
 
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < BossController.ExplosionCount; i++)
                 _Particles.InitiateFireball("FX_Fireball", 3, _Boss.Position + Utility.AngledNormal(Utility.GetNextRandom(MathHelper.TwoPi)) * _Boss.FireballRadius,
-                    20, 3, 8, 10 * i, "PlayerDeath");
+                    BossController.ExplosionParticles, BossController.ExplosionParticleMinLife, BossController.ExplosionParticleMaxLife, BossController.ExplosionDelay * i, "PlayerDeath");
             _Particles.InitiateFireball("FX_Fireball", 3, _Boss.Position, 60, 9, 24, 50, "PlayerDeath");
         }
         #endregion
@@ -716,7 +716,7 @@ namespace GalaxyRaiders
                             if (_Gates[i].Passed)
                                 gatesPassed++;
                         }
-                        CurrentGame.Score += (250 * gatesPassed);
+                        CurrentGame.Score += (BonusGate.ClearedScore * gatesPassed);
                         if (bonusLife)
                             CurrentGame.Lives++;
                         _StatusPanel.DisplayGateBonusResults(_Gates.Count, gatesPassed);
@@ -735,9 +735,9 @@ namespace GalaxyRaiders
                 if (CurrentGame.StartPhase && !_Boss.Active)
                 {
                     _Boss.Activate(CurrentGame.Level);
-                    for (int i = 0; i < 2; i++)
+                    for (int i = 0; i < BossController.CellRingCount; i++)
                     {
-                        for (int j = 0; j < 12; j++)
+                        for (int j = 0; j < BossController.CellsPerRing; j++)
                         {
                             Swarmer Drone = new Swarmer(this, "Swarmer" + _Swarmers.Count.ToString());
                             if (i < 1)

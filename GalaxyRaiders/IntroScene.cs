@@ -56,7 +56,7 @@ namespace GalaxyRaiders
 				((SceneHandler)Game.Services.GetService(typeof(SceneHandler))).ActivateScene("GameplayScene");
 			}
 
-			_Player.Velocity.Y = Math.Max(-5f, _Player.Velocity.Y - 0.1f);
+			_Player.Velocity.Y = Math.Max(-5f, _Player.Velocity.Y - Player.VelocityIncrease);
 
 			_Particles.UpdatePositionAndDirection(_SystemIndex, _Player.Position + new Vector2(0f, _Player.FrameSize.Y / 2f), MathHelper.PiOver2);
 
@@ -107,8 +107,8 @@ namespace GalaxyRaiders
 
 		protected override void CompleteDeactivation()
 		{
-			if (!((Raiders)_Owner).CreditManager.Freeplay)
-				((Raiders)_Owner).CreditManager.UpdateUsedCredit();
+			if (!Owner.CreditManager.Freeplay)
+				Owner.CreditManager.UpdateUsedCredit();
 
 			base.CompleteDeactivation();
 		}

@@ -30,7 +30,7 @@ namespace GalaxyRaiders
             LogoSource = TextureHandler.Textures["LACC_OptionsLogo"];
             ExitScene = "TitleScene";
 
-            (_Dialogs["MainMenu"] as MainMenuDialog).CreditManager = (_Owner as ArcadeGame).CreditManager;
+            (_Dialogs["MainMenu"] as MainMenuDialog).CreditManager = CreditManager;
             (_Dialogs["MainMenu"] as MainMenuDialog).Initialize(TextureHandler.WhitePixel, TextureHandler.Textures["LACC_Button"], Font);
 
             (_Dialogs["ControlMenu"] as ControlOptionsDialog).Config = Game.Services.GetService(typeof(Configuration)) as Configuration;

@@ -32,7 +32,7 @@ namespace GalaxyRaiders
         public const float MaxMoveSpeed = 5.0f; 
         public const int NewLifeInvulnerabilityUpdates = 150;
         public const int ExitLevelUpdates = 200;
-        public const int InvulerabilityFlashCycle = 6;
+        public const int InvulnerabilityFlashCycle = 6;
         public const int DeathParticles = 40;
         public const int DeathParticleMinLife = 8;
         public const int DeathParticleMaxLife = 20;
@@ -135,7 +135,7 @@ namespace GalaxyRaiders
         }
         #endregion
 
-        int RenderLayer = 2;
+        private const int RenderLayer = 2;
 
         /// <summary>
         /// Creates and initializes an instance of the Player class.
@@ -201,7 +201,7 @@ namespace GalaxyRaiders
                 _InvulnerabilityUpdatesRemaining = Math.Max(0, --_InvulnerabilityUpdatesRemaining);
 
                 // Flash the player while invulnerable.
-                if ((_InvulnerabilityUpdatesRemaining % InvulerabilityFlashCycle) > (InvulerabilityFlashCycle / 2))
+                if ((_InvulnerabilityUpdatesRemaining % InvulnerabilityFlashCycle) > (InvulnerabilityFlashCycle / 2))
                     Fade = new Color(.25f, .25f, .25f, 0);
                 else
                     Fade =  Color.White;
@@ -212,9 +212,9 @@ namespace GalaxyRaiders
                 for (int i = 0; i < ShieldComponentCount; i++)
                 {
                     _ShieldComponents[i].Position = Position + Utility.AngledNormal(_AngleTicker +
-                        (MathHelper.Pi * 2.0f / (float)ShieldComponentCount) * i) * ShieldRadius;
+                        (MathHelper.Pi * 2.0f / ShieldComponentCount) * i) * ShieldRadius;
 
-                    _ShieldComponents[i].Rotation = _AngleTicker + ((MathHelper.Pi * 2.0f / (float)ShieldComponentCount) * i) +
+                    _ShieldComponents[i].Rotation = _AngleTicker + ((MathHelper.Pi * 2.0f / ShieldComponentCount) * i) +
                         (MathHelper.Pi / 2.0f);
                 }
             }
@@ -352,11 +352,11 @@ namespace GalaxyRaiders
                     if (ImpactedObject != null)
                     {
                         if ((ImpactedObject.GetType() == typeof(Bullet)) && (((Bullet)ImpactedObject).FiredBy != Bullet.Shooter.Player))
-                            ((CollidableObject)ImpactedObject).Reset();
+                            ImpactedObject.Reset();
 
                         if (ImpactedObject.GetType() == typeof(Swarmer))
                         {
-                            (ImpactedObject as Swarmer).HandleImpact(_ShieldComponents[i]);
+                            ImpactedObject.HandleImpact(_ShieldComponents[i]);
                             _ShieldComponents[i].Visible = false;
                         }
                     }

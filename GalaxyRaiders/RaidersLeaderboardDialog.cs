@@ -37,12 +37,12 @@ namespace GalaxyRaiders
         /// <summary>
         /// Indicates whether the leaderboard has meaningful content.
         /// </summary>
-        public bool Available { get { return _Board.IsAvailable; } }
+        public override bool Available { get { return _Board.IsAvailable; } }
 
         /// <summary>
         /// Indicates whether a web action is in progress (which affects user input).
         /// </summary>
-        public bool ActionInProgress { get { return _Board.WebActionInProgress; } }
+        public override bool ActionInProgress { get { return _Board.WebActionInProgress; } }
 
         /// <summary>
         /// Creates and initializes an instance of the RaidersLeaderboardDialog class.
@@ -64,46 +64,46 @@ namespace GalaxyRaiders
         /// <param name="BoardTitle">The title shown above the leaderboard.</param>
         public void Initialize(SpriteFont Font, string BoardTitle)
         {
-            Color _TintColour = Color.White;
+            Color TintColour = Color.White;
 
             AddCaption("Title", Font, BoardTitle,
                 new Vector2(240, Top - 30),
                 Color.White, 1.0f, 0.5f, DialogText.Alignment.Centre, true);
 
             AddCaption("NameHead", Font, "Name",
-                new Vector2(135, Top),
+                new Vector2(Left + NameCentreOffset, Top),
                 Color.White, 1.0f, 0.5f, DialogText.Alignment.Centre, true);
 
             AddCaption("ScoreHead", Font, "Score",
-                new Vector2(235, Top),
+                new Vector2(Left + ScoreOffset, Top),
                 Color.White, 1.0f, 0.5f, DialogText.Alignment.Centre, true);
 
             AddCaption("DateHead", Font, "Date", 
-                new Vector2(360, Top),
+                new Vector2(Left + DateOffset, Top),
                 Color.White, 1.0f, 0.5f, DialogText.Alignment.Centre, true);
 
-            for(int i = 0; i < 10; i++)
+            for(int i = 0; i < Raiders.LeaderboardLines; i++)
             {
                 AddCaption("Rank_" + i, Font, (i + 1).ToString(),
-                    new Vector2(Left, Top + (20 * (i + 2))), _TintColour,
+                    new Vector2(Left, Top + (LineHeight * (i + 2))), TintColour,
                     1.0f, 0.5f, DialogText.Alignment.Centre, true);
 
                 AddCaption("Name_" + i, Font, "",
-                    new Vector2(110, Top + (20 * (i + 2))), _TintColour, 1.0f, 0.5f,
+                    new Vector2(Left + NameLeftOffset, Top + (LineHeight * (i + 2))), TintColour, 1.0f, 0.5f,
                     DialogText.Alignment.Left, true);
 
                 AddCaption("Score_" + i, Font, "",
-                    new Vector2(235, Top + (20 * (i + 2))), _TintColour, 1.0f, 0.5f,
+                    new Vector2(Left + ScoreOffset, Top + (LineHeight * (i + 2))), TintColour, 1.0f, 0.5f,
                     DialogText.Alignment.Centre, true);
 
                 AddCaption("Date_" + i, Font, "",
-                    new Vector2(360, Top + (20 * (i + 2))), _TintColour, 1.0f, 0.5f,
+                    new Vector2(Left + DateOffset, Top + (LineHeight * (i + 2))), TintColour, 1.0f, 0.5f,
                     DialogText.Alignment.Centre, true);
 
-                _TintColour.B = (byte)Math.Max(_TintColour.B - TintStep, 0.0f);
+                TintColour.B = (byte)Math.Max(TintColour.B - TintStep, 0.0f);
 
-                if(_TintColour.B == 0.0f)
-                    _TintColour.G = (byte)Math.Max(_TintColour.G - TintStep, 0.0f);
+                if(TintColour.B == 0.0f)
+                    TintColour.G = (byte)Math.Max(TintColour.G - TintStep, 0.0f);
             }
         }
 
@@ -113,7 +113,7 @@ namespace GalaxyRaiders
         /// <param name="CreditAdded">Indicates whether a credit was added this update.</param>
         public override void Update(bool CreditAdded)
         {
-            for(int i = 0; i < 10; i++)
+            for(int i = 0; i < Raiders.LeaderboardLines; i++)
             {
                 if (i < _Board.GetPage(0).Count)
                 {

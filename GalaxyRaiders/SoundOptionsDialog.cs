@@ -15,7 +15,7 @@ namespace GalaxyRaiders
             // No code required specifically for this constructor at present
         }
 
-        new public void Initialize(Texture2D Background, Texture2D ButtonSource, SpriteFont Font)
+        public void Initialize(Texture2D Background, Texture2D ButtonSource, SpriteFont Font)
         {
             // Initiate the base dialog
             base.Initialize(Background, Font, "Sound");

@@ -58,7 +58,7 @@ namespace GalaxyRaiders
 
         public const int ReadyMessageDisplayUpdates = 90;
 
-        public const int PromptDelayUpdatesUpdates = 150;
+        public const int PromptDelayUpdates = 150;
 
         #endregion
 
@@ -138,7 +138,7 @@ namespace GalaxyRaiders
                     _GateCounter++;
 
                     _DisplayPrompts["Gates Cleared"].AlternativeText = "Gates Cleared: " + _GateCounter + "/" + _TotalGates;
-                    _DisplayPrompts["Bonus Value"].AlternativeText = "= " + (_GateCounter * 250) + " Points!";
+                    _DisplayPrompts["Bonus Value"].AlternativeText = "= " + (_GateCounter * BonusGate.ClearedScore) + " Points!";
 
                     if (_GateCounter == _ClearedGates)
                     {
@@ -168,19 +168,19 @@ namespace GalaxyRaiders
                 _Owner.SpriteRenderer.DrawString(_Owner.Font, "Lives:" + Math.Max(0, _Owner.CurrentGame.Lives),
                     new Vector2(Constants.ScreenWidth - _Owner.Font.MeasureString("Lives:" + Math.Max(0, _Owner.CurrentGame.Lives)).X, 0.0f), Color.White);
 
-                foreach (KeyValuePair<string, DisplayData> DisplayData in _DisplayPrompts)
+                foreach (KeyValuePair<string, DisplayData> DisplayElement in _DisplayPrompts)
                 {
-                    if (DisplayData.Value.Display)
+                    if (DisplayElement.Value.Display)
                     {
-                        if (string.IsNullOrEmpty(DisplayData.Value.AlternativeText))
+                        if (string.IsNullOrEmpty(DisplayElement.Value.AlternativeText))
                         {
-                            _Owner.SpriteRenderer.DrawString(_Owner.Font, DisplayData.Key, DisplayData.Value.Position, DisplayData.Value.Colour, 0.0f,
-                                _Owner.Font.MeasureString(DisplayData.Key) / 2.0f, DisplayData.Value.Scale, SpriteEffects.None, 0.5f);
+                            _Owner.SpriteRenderer.DrawString(_Owner.Font, DisplayElement.Key, DisplayElement.Value.Position, DisplayElement.Value.Colour, 0.0f,
+                                _Owner.Font.MeasureString(DisplayElement.Key) / 2.0f, DisplayElement.Value.Scale, SpriteEffects.None, 0.5f);
                         }
                         else
                         {
-                            _Owner.SpriteRenderer.DrawString(_Owner.Font, DisplayData.Value.AlternativeText, DisplayData.Value.Position, DisplayData.Value.Colour, 0.0f,
-                                _Owner.Font.MeasureString(DisplayData.Value.AlternativeText) / 2.0f, DisplayData.Value.Scale, SpriteEffects.None, 0.5f);
+                            _Owner.SpriteRenderer.DrawString(_Owner.Font, DisplayElement.Value.AlternativeText, DisplayElement.Value.Position, DisplayElement.Value.Colour, 0.0f,
+                                _Owner.Font.MeasureString(DisplayElement.Value.AlternativeText) / 2.0f, DisplayElement.Value.Scale, SpriteEffects.None, 0.5f);
                         }
                     }
                 }

@@ -83,10 +83,10 @@ namespace GalaxyRaiders
 		public override void Update()
 		{
 			if (!Visible && _CanRegenerate)
-				_UpdatesUntilRegeneration = Math.Max(0, _UpdatesUntilRegeneration -= 1);
+				_UpdatesUntilRegeneration = Math.Max(0, _UpdatesUntilRegeneration - 1);
 
 			if (++_AnimationTicker % FrameRate < 1)
-				FrameNo = (FrameNo += 1) % LastFrame;
+				FrameNo = (FrameNo + 1) % LastFrame;
 
 			base.Update();
 		}
@@ -119,7 +119,7 @@ namespace GalaxyRaiders
 			SwarmCell = GetStoredSetting<Int32>("Cell");
 			AttachedToSwarm = GetStoredSetting<bool>("Attached");
 
-			SetTexture("Swarmer"+_TypeIndex, SingleFrameWidth, TextureHandler.Textures["Swarmer"+_TypeIndex].Bounds.Height, 2);
+			SetTexture("Swarmer"+_TypeIndex, SingleFrameWidth, TextureHandler.Textures["Swarmer"+_TypeIndex].Bounds.Height, RenderLayer);
 			SetCollisionArea(new Rectangle(4, 0, 24, _FrameSize.Y));
 		}
 
@@ -141,7 +141,7 @@ namespace GalaxyRaiders
 			Depth = 0.5f;
 			FrameNo = 0;
 
-			SetTexture("Swarmer" + TypeIndex, SingleFrameWidth, TextureHandler.Textures["Swarmer" + TypeIndex].Bounds.Height, 2);
+			SetTexture("Swarmer" + TypeIndex, SingleFrameWidth, TextureHandler.Textures["Swarmer" + TypeIndex].Bounds.Height, RenderLayer);
 			SetCollisionArea(new Rectangle(4, 0, 24, _FrameSize.Y));
 				
 			_TypeIndex = TypeIndex;
