@@ -48,8 +48,8 @@ namespace GalaxyRaiders
                 TextureHandler.WhitePixel, TextureHandler.Textures["LACC_Button"], Font, "About the Collection", @"Content\Text Files\About.txt",
                 new Vector2(10f, 75f));
 
-            foreach (KeyValuePair<string, Dialog> DNP in _Dialogs)
-                DNP.Value.SetButtonTouchSound("LACC_Button");
+            foreach (KeyValuePair<string, Dialog> NamedDialog in _Dialogs)
+                NamedDialog.Value.SetButtonTouchSound("LACC_Button");
 
             base.CompleteInitialization();
         }
